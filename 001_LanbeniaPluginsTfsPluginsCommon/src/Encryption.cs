@@ -21,6 +21,15 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
         private static readonly Logger Logger = new Logger(typeof(Encryption));
 
         /// <summary>
+        /// Maps the XML-Enc AES-256 URI to an algorithm once, because Mono's CryptoConfig does
+        /// not map it and decryption would otherwise fail.
+        /// </summary>
+        static Encryption()
+        {
+            CryptoConfig.AddAlgorithm(typeof(RijndaelManaged), EncryptedXml.XmlEncAES256Url);
+        }
+
+        /// <summary>
         /// Method to encrypt the xml Element using RSA and AES Algorithms
         /// </summary>
         /// <param name="doc">represents the document to be encrypted</param>

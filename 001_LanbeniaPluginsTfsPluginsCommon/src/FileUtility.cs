@@ -289,13 +289,13 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
 
         private static string RetrieveDataFilePath()
         {
-            string AppDataFilePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "Data", "XmlReports");
+            string AppDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "Data", "XmlReports"));
             return AppDataFilePath;
         }
 
         private static string RetrieveAttachmentFilePath()
         {
-            string attachmentDataFilePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "Data", "Attachment");
+            string attachmentDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "Data", "Attachment"));
             return attachmentDataFilePath;
         }
 

@@ -499,7 +499,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             // are changed.
             if (uniqueFlawLinks != null && !string.IsNullOrEmpty(applicationName))
             {
-                flawIds = TfsApiWrapper.UpdateCannotReproduceWorkItems(uniqueFlawLinks, applicationName, project);
+                flawIds = TfsApiWrapper.UpdateCannotReproduceWorkItems(uniqueFlawLinks, project, applicationName);
             }
 
             return flawIds;

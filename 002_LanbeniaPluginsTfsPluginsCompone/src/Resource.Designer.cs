@@ -447,6 +447,15 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Scheduled flaw import initiated.
+        /// </summary>
+        internal static string ScheduledImportInitiatedMessage {
+            get {
+                return ResourceManager.GetString("ScheduledImportInitiatedMessage", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Selecting flaws for all applications completed.
         /// </summary>
         internal static string SelectingFlawsCompletedMessage {
@@ -609,7 +618,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Lanbenia  - Application {0}, CWE Id {1}, Flaw Id {2}.
+        ///   Looks up a localized string similar to Lanbenia {0} - {1} - Application {2}, Build {3}, Flaw Id {4}.
         /// </summary>
         internal static string LanbeniaFlawWorkItemTitle {
             get {

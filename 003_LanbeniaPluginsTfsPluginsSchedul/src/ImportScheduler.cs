@@ -76,7 +76,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
                     ConfigurationManager.AppSettings["ScheduleServiceName"]);
 
                 var schedulerFactory = new StdSchedulerFactory(properties);
-                return schedulerFactory.GetScheduler();
+                return schedulerFactory.GetScheduler().GetAwaiter().GetResult();
             }
             catch (Exception exception)
             {
@@ -100,7 +100,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
         {
         }
 
-        public void Execute(IJobExecutionContext context)
+        public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             // Quartz creates a new FlawImportJob for each run through the public parameterless
             // constructor, so settings come only from the job's data map and nothing carries over
@@ -137,6 +137,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
 
             Logger.Info(Resource.ScheduledImportInitiatedMessage);
             this.tfsManager.SyncFlaws();
+            return System.Threading.Tasks.Task.CompletedTask;
         }
     }
 }
