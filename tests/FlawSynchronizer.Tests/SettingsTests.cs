@@ -33,9 +33,10 @@ namespace FlawSynchronizer.Tests
         [Fact]
         public void SettingsWithAKeyTheFileLacksAreNotSaved()
         {
-            using (var sandbox = new Sandbox())
+            using (new Sandbox())
             {
-                var service = new OnetimeImportService();
+                // The first read encrypts the settings file, as SaveSettings needs.
+                new OnetimeImportService();
                 var settings = Sandbox.ImportSettings("AllFlaws");
                 settings.Add("NoSuchSetting", "x");
 
