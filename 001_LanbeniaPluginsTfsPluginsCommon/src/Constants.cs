@@ -396,10 +396,9 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
 		/// </summary>
 		public const string ExpressionDaily = "0 0 12 1/1 * ? *";
 		/// <summary>
-		/// Fires at 12:00 on every weekday listed, so it runs daily even though its name says
-		/// monthly.
+		/// Fires at 12:00 on the first day of every month.
 		/// </summary>
-		public const string ExpressionMonthly = "0 0 12 ? * MON,TUE,WED,THU,FRI,SAT,SUN *";
+		public const string ExpressionMonthly = "0 0 12 1 1/1 ? *";
 
 		#endregion	
 	}

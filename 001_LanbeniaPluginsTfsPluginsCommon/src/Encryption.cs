@@ -212,7 +212,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
                 keyInfo = new CspParameters();
                 keyInfo.KeyContainerName = "XML_ENC_RSA_KEY";
                 keyInfo.Flags = CspProviderFlags.UseMachineKeyStore;
-                CryptoKeyAccessRule rule = new CryptoKeyAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), CryptoKeyRights.FullControl, AccessControlType.Allow);
+                CryptoKeyAccessRule rule = new CryptoKeyAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null), CryptoKeyRights.FullControl, AccessControlType.Allow);
                 keyInfo.CryptoKeySecurity = new CryptoKeySecurity();
                 keyInfo.CryptoKeySecurity.SetAccessRule(rule);
                 key = new RSACryptoServiceProvider(keyInfo);

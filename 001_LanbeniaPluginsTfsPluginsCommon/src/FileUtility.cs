@@ -157,10 +157,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
                 try
                 {
                     byte[] imageData = Convert.FromBase64String(data);
-                    using (MemoryStream imageStream = new MemoryStream(imageData))
-                    {
-                        attachment = System.Drawing.Image.FromStream(imageStream);
-                    }
+                    // The image reads its stream for as long as it lives, so the stream is not
+                    // disposed here.
+                    MemoryStream imageStream = new MemoryStream(imageData);
+                    attachment = System.Drawing.Image.FromStream(imageStream);
                 }
                 catch (ArgumentException argumentException)
                 {
