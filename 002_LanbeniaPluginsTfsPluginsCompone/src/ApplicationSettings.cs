@@ -57,9 +57,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             if (!string.IsNullOrEmpty(key))
             {
                 // The store is read again on every call, and the result must really be a
-                // Dictionary for the cast to succeed; an absent key or a null value throws instead
-                // of returning empty.
-                retVal = ((Dictionary<string, object>) XmlManager.RetrieveSettings())[key].ToString();
+                // Dictionary for the cast to succeed; an absent key or a null value returns empty.
+                object value;
+                if (((Dictionary<string, object>) XmlManager.RetrieveSettings()).TryGetValue(key, out value) && value != null)
+                {
+                    retVal = value.ToString();
+                }
             }
 
             return retVal;

@@ -59,11 +59,6 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         private static string tfsServerPasswordResponse;
 
         /// <summary>
-        /// Hold the flaw link description of the work item that has to be updated
-        /// </summary>
-        private static string updatedDescription;
-
-        /// <summary>
         /// Holds application settings
         /// </summary>
         private static IDictionary<string, object> appSettings;
@@ -275,8 +270,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                             response.TryGetValue("ServerUrl", out inputUri);
 
                             Uri serverUri = null;
-                            // When the name or URL is missing, stored settings are read, but
-                            // serverUri stays null for the check below.
+                            // When the name or URL is missing, the stored name and URL are
+                            // validated instead.
                             if (tfsServerUserNameResponse != null && inputUri != null)
                             {
                                 serverUri = new Uri(inputUri);
@@ -286,6 +281,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                             {
                                 tfsServerUserNameResponse = ApplicationSettings.RetrieveSetting("TfsUserName");
                                 inputUri = ApplicationSettings.RetrieveSetting("ServerUrl");
+                                serverUri = new Uri(inputUri);
                                 validationStatus = Validator.ValidateTeamFoundationServerConnection(tfsServerUserNameResponse, tfsServerPasswordResponse, serverUri);
                             }
 
@@ -300,8 +296,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                             response.TryGetValue("PlatformPassword", out password);
                             string apiCredentialType;
                             response.TryGetValue("ApiCredentialType", out apiCredentialType);
-                            // A missing ApiCredentialType leaves the value null and throws here.
-                            bool isLanbeniaAPIOnlyUser = apiCredentialType.ToLowerInvariant().Equals("2");
+                            // A missing ApiCredentialType counts as a user name and password.
+                            bool isLanbeniaAPIOnlyUser = "2".Equals(apiCredentialType);
 
                             try
                             {
@@ -1150,6 +1146,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             {
                 throw new TeamFoundationException(teamFoundationException.Message);
             }
+            catch (AggregateException aggregateException)
+            {
+                // Parallel.ForEach wraps a flaw's failure; it is thrown on as it is, so the
+                // catches of SyncFlaws see its own type.
+                throw aggregateException.InnerException;
+            }
 
             // The instance collection is returned and never cleared, so each application's result
             // also holds earlier applications' descriptions. SyncFlaws adds them all again.
@@ -1219,9 +1221,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     if (mitigationStatus == "accepted" || mitigationStatus == "proposed")
                     {
                         string mitigationStatusDescription = ConstructIssueMitigationStatus(flawItem);
-                        // updatedDescription is a static shared by the parallel imports, so one
-                        // thread can overwrite another's value between the assignment and its use.
-                        updatedDescription = UpdateWorkItemStatus(link, mitigationStatus, mitigationStatusDescription, true);
+                        // Each parallel import keeps its description in a local of its own.
+                        string updatedDescription = UpdateWorkItemStatus(link, mitigationStatus, mitigationStatusDescription, true);
 
                         if (!string.IsNullOrEmpty(updatedDescription))
                         {
@@ -1233,7 +1234,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     }
                     else
                     {
-                        updatedDescription = UpdateWorkItemStatus(link, resolutionStatus, string.Empty, false);
+                        string updatedDescription = UpdateWorkItemStatus(link, resolutionStatus, string.Empty, false);
                         if (!string.IsNullOrEmpty(updatedDescription))
                         {
                             lock (this.issueDescriptions)

@@ -66,13 +66,14 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         {
             try
             {
-                // On an unauthorized error the exception is logged and swallowed, so
-                // teamFoundationServer keeps the value RetrieveTeamFoundationServer assigned
-                // before EnsureAuthenticated threw. Callers cannot tell success from failure here.
+                // On an unauthorized error the exception is logged and swallowed, and the server
+                // RetrieveTeamFoundationServer assigned before EnsureAuthenticated threw is
+                // dropped. Callers cannot tell success from failure here.
                 teamFoundationServer = RetrieveTeamFoundationServer(credentials);
             }
             catch (TeamFoundationServerUnauthorizedException exception)
             {
+                teamFoundationServer = null;
                 Logger.Error(exception.Message);
             }
         }
@@ -914,22 +915,23 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                         TeamFoundationIdentity projectCollectionAdminIdentity = groupSecurityService.ReadIdentity(IdentitySearchFactor.AdministratorsGroup, id, MembershipQuery.Expanded, ReadIdentityOptions.None);
 
                         // Membership is tested against the expanded MemberOf list, so indirect
-                        // group membership also counts.
-                        if (teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(projectCollectionAdminIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
+                        // group membership also counts. A user or group the server lacks is no
+                        // membership.
+                        if (teamFoundationIdentity != null && projectCollectionAdminIdentity != null && teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(projectCollectionAdminIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
                         {
                             isProjectCollectionAdministrator = true;
                         }
 
                         TeamFoundationIdentity teamFoundationServiceIdentity = groupSecurityService.ReadIdentity(IdentitySearchFactor.DisplayName, @"[TEAM FOUNDATION]\Team Foundation Service Accounts", MembershipQuery.Expanded, ReadIdentityOptions.None);
 
-                        if (teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(teamFoundationServiceIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
+                        if (teamFoundationIdentity != null && teamFoundationServiceIdentity != null && teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(teamFoundationServiceIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
                         {
                             isTfsServiceAccount = true;
                         }
 
                         TeamFoundationIdentity teamFoundationAdminIdentity = groupSecurityService.ReadIdentity(IdentitySearchFactor.DisplayName, @"[TEAM FOUNDATION]\Team Foundation Administrators", MembershipQuery.Expanded, ReadIdentityOptions.None);
 
-                        if (teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(teamFoundationAdminIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
+                        if (teamFoundationIdentity != null && teamFoundationAdminIdentity != null && teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(teamFoundationAdminIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
                         {
                             isTfsAdministrator = true;
                         }

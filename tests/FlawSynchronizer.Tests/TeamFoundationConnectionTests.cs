@@ -1,6 +1,9 @@
 namespace FlawSynchronizer.Tests
 {
     using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Xml.Linq;
     using Lanbenia.Plugins.TfsPlugins.Service;
     using Xunit;
 
@@ -38,11 +41,36 @@ namespace FlawSynchronizer.Tests
         [Fact]
         public void AUserMissingAGroupLacksAdministrativePrivilege()
         {
-            using (new Sandbox())
+            using (var sandbox = new Sandbox())
             {
                 var result = Validate("http://localhost:8080/tfs", "tfsdev", "Dev1!");
                 Assert.False(result.Value);
                 Assert.StartsWith("Unable to access TFS Server.", result.Key);
+
+                // A server that lacks one of the groups has no member in it either.
+                string serverFile = Path.Combine(sandbox.Root, "TfsServer.xml");
+                XDocument server = XDocument.Load(serverFile);
+                server.Root.Element("Groups").Elements().First(group => ((string)group.Attribute("Name")).EndsWith("Service Accounts")).Remove();
+                server.Save(serverFile);
+                result = Validate("http://localhost:8080/tfs", "tfsadmin", "Adm1n!");
+                Assert.False(result.Value);
+                Assert.StartsWith("Unable to access TFS Server.", result.Key);
+            }
+        }
+
+        [Fact]
+        public void AMissingUserNameOrUrlIsTakenFromTheSavedSettings()
+        {
+            using (var sandbox = new Sandbox())
+            {
+                new OnetimeImportService();
+                Assert.True(OnetimeImportService.SaveSettings(Sandbox.ImportSettings("AllFlaws")));
+                var passwordOnly = new Dictionary<string, string> { { "TfsPassword", "Adm1n!" } };
+                Assert.Equal(new KeyValuePair<string, bool>(string.Empty, true), new OnetimeImportService().Validate("TeamFoundationConnection", passwordOnly));
+
+                // Saved settings without a server URL give no URL to validate.
+                File.WriteAllText(sandbox.SettingsFile, "<ApplicationSettings><ApplicationSetting key=\"SettingsAvailable\" value=\"False\" /></ApplicationSettings>");
+                Assert.Equal(new KeyValuePair<string, bool>("Invalid URI", false), new OnetimeImportService().Validate("TeamFoundationConnection", passwordOnly));
             }
         }
 
