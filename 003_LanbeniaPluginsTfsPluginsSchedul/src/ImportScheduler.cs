@@ -40,9 +40,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
                         AddJobDetailsAndSchedule(scheduler, settings);
                         break;
                     case 3: message = Resource.WeeklyScheduleFlawImportMessage;
-                        // Every weekday is listed, so this also fires daily at 12:00 rather than
-                        // once a week.
-                        scheduler = "0 0 12 ? * MON,TUE,WED,THU,FRI,SAT,SUN *";
+                        // This fires once a week, on Sunday at 12:00.
+                        scheduler = "0 0 12 ? * SUN *";
                         AddJobDetailsAndSchedule(scheduler, settings);
                         break;
                     default: message = Resource.HourlyScheduleFlawImportMessage;

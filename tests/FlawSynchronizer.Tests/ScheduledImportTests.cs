@@ -40,7 +40,7 @@ namespace FlawSynchronizer.Tests
                     // In this process the server is also in Quartz's scheduler repository, where
                     // the program's remote proxy would find its name taken.
                     SchedulerRepository.Instance.Remove(server.SchedulerName);
-                    ScheduleInADomainOfItsOwn(Sandbox.ImportSettings("AllFlaws"));
+                    ScheduleInADomainOfItsOwn(2, Sandbox.ImportSettings("AllFlaws"));
 
                     var jobKey = new JobKey("flawImportcronJob", "cronImportGroup");
                     IJobDetail job = await server.GetJobDetail(jobKey);
@@ -57,6 +57,10 @@ namespace FlawSynchronizer.Tests
                     }
 
                     Assert.Equal(8, sandbox.WorkItemsByFlawLink().Count);
+
+                    ScheduleInADomainOfItsOwn(3, Sandbox.ImportSettings("AllFlaws"));
+                    trigger = (ICronTrigger)await server.GetTrigger(new TriggerKey("flawImportcrontrigger", "cronImportGroup"));
+                    Assert.Equal("0 0 12 ? * SUN *", trigger.CronExpressionString);
                 }
                 finally
                 {
@@ -70,13 +74,14 @@ namespace FlawSynchronizer.Tests
         /// in a test's AppDomain Mono's System.Web swaps out the configuration system once an
         /// import has HTML-encoded a description, and the App.config's settings are lost.
         /// </summary>
-        private static void ScheduleInADomainOfItsOwn(IDictionary<string, object> settings)
+        private static void ScheduleInADomainOfItsOwn(int option, IDictionary<string, object> settings)
         {
             AppDomain domain = AppDomain.CreateDomain("scheduling", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
                 domain.SetData("settings", settings);
-                domain.DoCallBack(() => new OnetimeImportService().ExecuteScheduledImport(2, (IDictionary<string, object>)AppDomain.CurrentDomain.GetData("settings")));
+                domain.SetData("option", option);
+                domain.DoCallBack(() => new OnetimeImportService().ExecuteScheduledImport((int)AppDomain.CurrentDomain.GetData("option"), (IDictionary<string, object>)AppDomain.CurrentDomain.GetData("settings")));
             }
             finally
             {
