@@ -186,10 +186,9 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                 try
                 {
                     Console.Title = Resource.ConsoleTitleDescription;
-                    // A 90-column window fits the 89-column banner. SetWindowSize throws if the
-                    // size exceeds the largest the console allows, and the catch below handles
-                    // that.
-                    Console.SetWindowSize(90, 52);
+                    // A 90-column window fits the 89-column banner. The size is kept within the
+                    // largest the console allows, as SetWindowSize throws beyond it.
+                    Console.SetWindowSize(Math.Min(90, Console.LargestWindowWidth), Math.Min(52, Console.LargestWindowHeight));
                     using (FlawSynchronizer flawSynchronizer = new FlawSynchronizer())
                     {
                         flawSynchronizer.StartApplication();
@@ -454,12 +453,18 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
         /// <returns>The <see cref="string"/>.</returns>
         private static string PerformKeyOperations(bool isMaskedtext, ref string response)
         {
-            // Enter ends input and echoes a newline. Backspace on empty input is ignored. Any
-            // other key appends its KeyChar, including keys with no printable character.
+            // Enter ends input and echoes a newline. Backspace on empty input is ignored. Keys
+            // with no character, such as arrows and function keys, are ignored. Any other key
+            // appends its KeyChar.
             ConsoleKeyInfo key = default(ConsoleKeyInfo);
             do
             {
                 key = Console.ReadKey(true);
+                if (key.KeyChar == '\0')
+                {
+                    continue;
+                }
+
                 if (!(key.Key == ConsoleKey.Backspace || key.Key == ConsoleKey.Enter))
                 {
                     if (isMaskedtext)
@@ -514,7 +519,8 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                     if (this.validationResults.Value)
                     {
                         // An empty answer counts as yes. Any other answer that passes validation
-                        // leaves isFlawImportScheduled at its current static value.
+                        // turns scheduling off.
+                        isFlawImportScheduled = false;
                         if (Resource.ConsoleResponseYes.Equals(response.Trim().ToUpperInvariant()) || string.IsNullOrEmpty(response))
                         {
                             isFlawImportScheduled = true;
@@ -1154,8 +1160,8 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                     }
                 }
 
-                // required to run for atleast once
-            } while (connectionAttempts <= this.defaultConnectionAttempts);
+                // required to run for atleast once; a restart whose import has run ends it
+            } while (connectionAttempts <= this.defaultConnectionAttempts && !isFlawImportInitiated);
 
             Console.WriteLine(string.Empty);
             if (isNewSettings)
@@ -1407,8 +1413,8 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                     }
                 }
 
-                // required to run for atleast once
-            } while (connectionAttempts <= this.defaultConnectionAttempts);
+                // required to run for atleast once; a restart whose import has run ends it
+            } while (connectionAttempts <= this.defaultConnectionAttempts && !isFlawImportInitiated);
 
             Console.WriteLine(string.Empty);
         }
