@@ -50,11 +50,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Service
         {
             int schedulerTimeSpanOption = 0;
             bool appSettingsAvailableParseSuccess = false, isFlawImportScheduledParseSuccess = false;
+            this.issues = null;
 
             try
             {
-                // A dictionary with zero or one entry is ignored, and the last stored issues are
-                // returned unchanged.
+                // A dictionary with zero or one entry is ignored, and null is returned.
                 if (settings != null && settings.Count > 1)
                 {
                     // Throws KeyNotFoundException if the key is absent, and that exception is not
@@ -82,8 +82,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Service
                     // previous scheduled state decides the path.
                     if (this.isFlawImportScheduled)
                     { 
-                        // The scheduled path does not touch the issues field, so the return value
-                        // is whatever the last immediate import left, possibly null.
+                        // The scheduled path imports nothing now, so it returns null.
                         this.ExecuteScheduledImport(schedulerTimeSpanOption, settings);
                     }
                     else
@@ -113,7 +112,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Service
                 Logger.Error(e.StackTrace);
             }
 
-            // Null until an immediate import has completed without one of the caught exceptions.
+            // Null unless this call's immediate import has completed without one of the caught
+            // exceptions.
             return this.issues;
         }
 
