@@ -453,14 +453,14 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
         /// <returns>The <see cref="string"/>.</returns>
         private static string PerformKeyOperations(bool isMaskedtext, ref string response)
         {
-            // Enter ends input and echoes a newline. Backspace on empty input is ignored. Keys
-            // with no character, such as arrows and function keys, are ignored. Any other key
-            // appends its KeyChar.
+            // Enter ends input and echoes a newline. Backspace on empty input is ignored. Other
+            // keys with no character, such as arrows and function keys, are ignored (a terminal's
+            // Backspace may come with none). Any other key appends its KeyChar.
             ConsoleKeyInfo key = default(ConsoleKeyInfo);
             do
             {
                 key = Console.ReadKey(true);
-                if (key.KeyChar == '\0')
+                if (key.KeyChar == '\0' && key.Key != ConsoleKey.Backspace)
                 {
                     continue;
                 }

@@ -20,8 +20,9 @@ namespace FlawSynchronizer.Tests
             using (var sandbox = new Sandbox())
             using (var terminal = new Terminal(sandbox.Root))
             {
-                // The left arrow key (as a terminal in application cursor mode sends it) adds nothing.
-                EnterSettings(terminal, "http://localhost:8080/tfs\u001bOD", "Custom 1");
+                // The left arrow key (as a terminal in application cursor mode sends it) adds nothing;
+                // Backspace, as a terminal sends it (DEL), erases the wrong character before it.
+                EnterSettings(terminal, "http://localhost:8080/tfs\u001bODx\u007f", "Custom 1");
                 terminal.Answer("Schedule the flaw import? (Yes/No): ", "Yes");
                 terminal.Answer("Enter the schedule option (1 to 3): ", "1");
                 terminal.Answer("Enter the save option (1 or 2): ", "5");
