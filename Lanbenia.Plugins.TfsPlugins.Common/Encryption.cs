@@ -210,7 +210,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
             try
             {
                 keyInfo = new CspParameters();
-                keyInfo.KeyContainerName = "XML_ENC_RSA_KEY";
+                keyInfo.KeyContainerName = Constants.KeyContainerCSParameter;
                 keyInfo.Flags = CspProviderFlags.UseMachineKeyStore;
                 CryptoKeyAccessRule rule = new CryptoKeyAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null), CryptoKeyRights.FullControl, AccessControlType.Allow);
                 keyInfo.CryptoKeySecurity = new CryptoKeySecurity();

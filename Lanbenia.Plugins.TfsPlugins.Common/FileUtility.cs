@@ -26,7 +26,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
         /// <returns>Returns the file name</returns>
         public static string BuildFileName(string applicationId, string buildId)
         {
-            return "detail_" + applicationId + "_" + buildId + ".xml";
+            return Constants.DetailReportName + applicationId + Constants.Underscore + buildId + Constants.DetailReportFileExtension;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
         /// </summary>
         public static void DeleteDataFolders()
         {
-            string strDataFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "Data");
+            string strDataFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.DefaultDataFolderName);
             DirectoryInfo directoryInfo = new DirectoryInfo(strDataFolder);
             if (directoryInfo.Exists)
             {
@@ -130,7 +130,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
                         {
                             xmlDoc.XmlResolver = null;
                             xmlDoc.Load(memorystream);
-                            FileUtility.DeleteFile(fileName, "DetailReport");
+                            FileUtility.DeleteFile(fileName, Constants.FileType);
                         }
                         catch (XmlException xmlException)
                         {
@@ -222,7 +222,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
         /// <returns>Returns the attachment file name</returns>
         public static string BuildAttachmentFileName(string applicationName, string buildIVersion, string flawId)
         {
-            return applicationName + "_" + buildIVersion + "_" + flawId;
+            return applicationName + Constants.Underscore + buildIVersion + Constants.Underscore + flawId;
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
         /// <returns>Returns true if the file path is valid; Otherwise false</returns>
         public static bool ValidateFilePath(string filePath)
         {
-            Regex pattern = new Regex(@"^(([a-zA-Z]:)?[\\/])(((?!\.\.)|(?=\.\.\.)+)[A-Za-z0-9_~+\-.$#()!@=',?%\^&`{}\[\];:"" ]+(\\|/)+)*((?!\.\.)|(?=\.\.\.)+)([A-Za-z0-9_~+\-.$#()!@=',?%\^&`{}\[\];:"" ])+(\\|/)?$", RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
+            Regex pattern = new Regex(Constants.AbsolutePathRegex, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
 
             Match match = pattern.Match(filePath);
             if (match.Success)
@@ -284,18 +284,18 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
         /// <returns>Returns the String for represents Application Settings file name </returns>
         public static string RetrieveSettingsFilePath()
         {
-            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "ApplicationSettings.xml");
+            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.ApplicationSettingFileName);
         }
 
         private static string RetrieveDataFilePath()
         {
-            string AppDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "Data", "XmlReports"));
+            string AppDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.DefaultDataFolderName, Constants.ReportFolderName));
             return AppDataFilePath;
         }
 
         private static string RetrieveAttachmentFilePath()
         {
-            string attachmentDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Lanbenia", "Lanbenia TFS Flaw Synchronizer", "Data", "Attachment"));
+            string attachmentDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.DefaultDataFolderName, Constants.AttachmentFolderName));
             return attachmentDataFilePath;
         }
 
@@ -306,7 +306,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
             {
                 try
                 {
-                    if (fileType.Equals("DetailReport"))
+                    if (fileType.Equals(Constants.FileType))
                     {
                         path = FileUtility.RetrieveDataFilePath();
                     }
