@@ -162,44 +162,44 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                 // Configuration is skipped when SettingsAvailable is not a valid true value, which
                 // leaves the API helper and credentials null; SyncFlaws would then fail on first
                 // use.
-                bool availability = bool.TryParse(settings["SettingsAvailable"].ToString(), out isSettingsAvailable);
+                bool availability = bool.TryParse(settings[Constants.AppSettingAvailable].ToString(), out isSettingsAvailable);
 
                 if (availability && isSettingsAvailable)
                 {
                     Logger.Info(Resource.ConfiguringTeamFoundationServerSettingsMessage);
-                    TfsApiWrapper.ServerUri = new Uri(settings["ServerUrl"].ToString());
+                    TfsApiWrapper.ServerUri = new Uri(settings[Constants.AppSettingsServerUrl].ToString());
                     this.teamFoundationServerUserName = new SecureString();
-                    char[] teamFoundationUserName = settings["TfsUserName"].ToString().ToCharArray();
+                    char[] teamFoundationUserName = settings[Constants.AppSettingsTeamFoundationUserNameKey].ToString().ToCharArray();
                     foreach (char userName in teamFoundationUserName)
                     {
                         this.teamFoundationServerUserName.AppendChar(userName);
                     }
 
                     this.teamFoundationServerPassword = new SecureString();
-                    char[] teamFoundationPassword = settings["TfsPassword"].ToString().ToCharArray();
+                    char[] teamFoundationPassword = settings[Constants.AppSettingsTeamFoundationPasswordKey].ToString().ToCharArray();
                     foreach (char password in teamFoundationPassword)
                     {
                         this.teamFoundationServerPassword.AppendChar(password);
                     }
 
-                    this.teamFoundationcredentials = new NetworkCredential(settings["TfsUserName"].ToString(), settings["TfsPassword"].ToString());
+                    this.teamFoundationcredentials = new NetworkCredential(settings[Constants.AppSettingsTeamFoundationUserNameKey].ToString(), settings[Constants.AppSettingsTeamFoundationPasswordKey].ToString());
                     TfsApiWrapper.ConfigureTeamFoundationServer(this.teamFoundationcredentials);
 
                     Logger.Info(Resource.ConfiguratingPlatformSettingsMessage);
-                    string platformUserName = settings["PlatformUsername"].ToString();
-                    string platformPassword = settings["PlatformPassword"].ToString();
+                    string platformUserName = settings[Constants.AppSettingsPlatformUserNameKey].ToString();
+                    string platformPassword = settings[Constants.AppSettingsPlatformPasswordKey].ToString();
                     // The value "2" marks an API-only platform account.
-                    bool isLanbeniaAPIOnlyUser = settings["ApiCredentialType"].ToString().Equals("2");
+                    bool isLanbeniaAPIOnlyUser = settings[Constants.AppSettingsApiCredentialType].ToString().Equals(Constants.CredentialTypeIsIdKey);
 
                     this.lanbeniaApiHelper = new LanbeniaApiWrapper(platformUserName, platformPassword, isLanbeniaAPIOnlyUser);
 
-                    string threshold = settings["ThresholdNumber"].ToString();
+                    string threshold = settings[Constants.AppSettingsThresholdNumberKey].ToString();
 
                     if (!string.IsNullOrEmpty(threshold))
                     {
                         // A value that is not a number throws FormatException, which is not one of
                         // the caught types.
-                        thresholdNumber = int.Parse(settings["ThresholdNumber"].ToString(), CultureInfo.InvariantCulture);
+                        thresholdNumber = int.Parse(settings[Constants.AppSettingsThresholdNumberKey].ToString(), CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -212,10 +212,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     projectCollection = string.Empty;
                     continueFlawImport = true;
 
-                    this.projectCollectionCustomField = settings["DefaultProjectCollection"].ToString();
-                    this.projectCustomField = settings["DefaultProject"].ToString();
+                    this.projectCollectionCustomField = settings[Constants.AppSettingsTeamFoundationProjectCollectionKey].ToString();
+                    this.projectCustomField = settings[Constants.AppSettingsTeamFoundationProjectKey].ToString();
                     // bool.Parse throws FormatException for anything other than "True" or "False".
-                    flawImportWithoutThresholdEnabled = bool.Parse(settings["AllFlawImport"].ToString());
+                    flawImportWithoutThresholdEnabled = bool.Parse(settings[Constants.AppSettingsAllFlawImport].ToString());
                 }
             }
             catch (ArgumentNullException argException)
@@ -262,12 +262,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     // evaluate provided key   
                     switch (key)
                     {
-                        case "TeamFoundationConnection":
+                        case Constants.AppSettingTeamFoundationServerConnection:
 
                             // validate TFS settings   
-                            response.TryGetValue("TfsUserName", out tfsServerUserNameResponse);
-                            response.TryGetValue("TfsPassword", out tfsServerPasswordResponse);
-                            response.TryGetValue("ServerUrl", out inputUri);
+                            response.TryGetValue(Constants.AppSettingsTeamFoundationUserNameKey, out tfsServerUserNameResponse);
+                            response.TryGetValue(Constants.AppSettingsTeamFoundationPasswordKey, out tfsServerPasswordResponse);
+                            response.TryGetValue(Constants.AppSettingsServerUrl, out inputUri);
 
                             Uri serverUri = null;
                             // When the name or URL is missing, the stored name and URL are
@@ -279,31 +279,31 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                             }
                             else
                             {
-                                tfsServerUserNameResponse = ApplicationSettings.RetrieveSetting("TfsUserName");
-                                inputUri = ApplicationSettings.RetrieveSetting("ServerUrl");
+                                tfsServerUserNameResponse = ApplicationSettings.RetrieveSetting(Constants.AppSettingsTeamFoundationUserNameKey);
+                                inputUri = ApplicationSettings.RetrieveSetting(Constants.AppSettingsServerUrl);
                                 serverUri = new Uri(inputUri);
                                 validationStatus = Validator.ValidateTeamFoundationServerConnection(tfsServerUserNameResponse, tfsServerPasswordResponse, serverUri);
                             }
 
                             break;
 
-                        case "PlatformConnection":     
+                        case Constants.AppSettingPlatformConnection:     
 
                             // validate platform settings 
                             string userName;         
-                            response.TryGetValue("PlatformUsername", out userName);
+                            response.TryGetValue(Constants.AppSettingsPlatformUserNameKey, out userName);
                             string password;
-                            response.TryGetValue("PlatformPassword", out password);
+                            response.TryGetValue(Constants.AppSettingsPlatformPasswordKey, out password);
                             string apiCredentialType;
-                            response.TryGetValue("ApiCredentialType", out apiCredentialType);
+                            response.TryGetValue(Constants.AppSettingsApiCredentialType, out apiCredentialType);
                             // A missing ApiCredentialType counts as a user name and password.
-                            bool isLanbeniaAPIOnlyUser = "2".Equals(apiCredentialType);
+                            bool isLanbeniaAPIOnlyUser = Constants.CredentialTypeIsIdKey.Equals(apiCredentialType);
 
                             try
                             {
                                 if (userName == null)
                                 {
-                                    userName = ApplicationSettings.RetrieveSetting("PlatformUsername");
+                                    userName = ApplicationSettings.RetrieveSetting(Constants.AppSettingsPlatformUserNameKey);
                                 }
 
                                 validationStatus = Validator.ValidatePlatformConnection(userName, password, isLanbeniaAPIOnlyUser);
@@ -315,42 +315,42 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
 
                             break;
 
-                        case "Threshold":
+                        case Constants.AppSettingThresholdNumber:
                          
                             // validate throtling number
                             validationStatus = Validator.ValidateThresholdNumber(value.ToString());
                             break;
 
-                        case "DefaultProjectCollection":
+                        case Constants.AppSettingProjectCollection:
                     
                             // validate the value for the custom field
                             string projetCollection;
-                            response.TryGetValue("DefaultProjectCollection", out projetCollection);
+                            response.TryGetValue(Constants.AppSettingsTeamFoundationProjectCollectionKey, out projetCollection);
                             validationStatus = Validator.ValidateCustomField(projetCollection, string.Empty);
                             break;
 
-                        case "DefaultProject":
+                        case Constants.AppSettingProject:
                     
                             // validate the value for the custom field
                             string project;
-                            response.TryGetValue("DefaultProject", out project);
+                            response.TryGetValue(Constants.AppSettingsTeamFoundationProjectKey, out project);
                             validationStatus = Validator.ValidateCustomField(project, string.Empty);
 
                             break;
 
-                        case "FlawImportSetting":
+                        case Constants.AppSettingFlawImportSetting:
                     
                             // validate flaw import setting
                             validationStatus = Validator.ValidateFlawImportSetting(value.ToString());
                             break;
 
-                        case "DefaultAllFlawImport":
+                        case Constants.DefaultAllFlawImport:
                         
                             // validate all flaw import confirmation
                             validationStatus = Validator.ValidateConfirmationUserInput(value.ToString());
                             break;
 
-                        case "DefaultScheduleImport":
+                        case Constants.DefaultScheduleImport:
                           
                             // validate schedule import confirmation
                             validationStatus = Validator.ValidateConfirmationUserInput(value.ToString());
@@ -593,10 +593,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         private static void SelectFlawsBasedOnImportSettings(Flaw flaw)
         {
             bool flawsEffectingPolicy = false;
-            bool selectAllFlaws = bool.Parse(appSettings["AllFlaws"].ToString());
-            bool selectAllFlawsEffectingPolicy = bool.Parse(appSettings["AllFlawsEffectingPolicy"].ToString());
-            bool selectAllUnmitigatedFlaws = bool.Parse(appSettings["AllUnmitigatedFlaws"].ToString());
-            bool selectAllUnmitigatedFlawsEffectingPolicy = bool.Parse(appSettings["AllUnmitigatedFlawsEffectingPolicy"].ToString());
+            bool selectAllFlaws = bool.Parse(appSettings[Constants.AppSettingsAllFlawsKey].ToString());
+            bool selectAllFlawsEffectingPolicy = bool.Parse(appSettings[Constants.AppSettingsFlawsEffectingPolicyKey].ToString());
+            bool selectAllUnmitigatedFlaws = bool.Parse(appSettings[Constants.AppSettingsAllUnmitigatedFlawsKey].ToString());
+            bool selectAllUnmitigatedFlawsEffectingPolicy = bool.Parse(appSettings[Constants.AppSettingsAllUnmitigatedFlawsEffectingPolicyKey].ToString());
 
             // The four rules are applied one after another, not as alternatives, so a flaw
             // matching several rules is added to selectedFlaws more than once. A flaw matching all
@@ -616,7 +616,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             }
 
             // Only the exact, case-sensitive text "Not Mitigated" counts as unmitigated.
-            if (selectAllUnmitigatedFlaws && flaw.MitigationStatusDescription.Equals("Not Mitigated"))
+            if (selectAllUnmitigatedFlaws && flaw.MitigationStatusDescription.Equals(Constants.NotMitigated))
             {
                 selectedFlaws.Add(flaw);
             }
@@ -624,7 +624,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             if (selectAllUnmitigatedFlawsEffectingPolicy)
             {
                 flawsEffectingPolicy = CheckForPolicyViolations(flaw);
-                if (flaw.MitigationStatusDescription.Equals("Not Mitigated") && flawsEffectingPolicy)
+                if (flaw.MitigationStatusDescription.Equals(Constants.NotMitigated) && flawsEffectingPolicy)
                 {
                     selectedFlaws.Add(flaw);
                 }
@@ -673,13 +673,13 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
 
                 switch (flawItem.AnalysisType)
                 {
-                    case "Static":
+                    case Constants.StaticScanName:
                         formattedDescription = HtmlFormatter.Format(flawItem, XmlManager.StaticScanDescriptionFields);
                         break;
-                    case "Dynamic":
+                    case Constants.DynamicScanName:
                         formattedDescription = HtmlFormatter.Format(flawItem, XmlManager.DynamicScanDescriptionFields);
                         break;
-                    case "Manual":
+                    case Constants.ManualScanName:
                         formattedDescription = HtmlFormatter.Format(flawItem, XmlManager.ManualScanDescriptionFields);
                         break;
                 }
@@ -705,8 +705,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             IEnumerable<Mitigation> reversedMitigations = mitigations.Reverse();
 
             // The status text is HTML-encoded because it goes straight into HTML markup.
-            formattedMitigations.AppendLine("<b>Mitigation Status: </b>" + System.Web.HttpUtility.HtmlEncode(flawItem.MitigationStatusDescription));
-            formattedMitigations.AppendLine("<hr color='#e6e6e6' size='1'>");
+            formattedMitigations.AppendLine(Constants.HtmlBoldStartTag + Constants.MitigationStatusHeader + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + System.Web.HttpUtility.HtmlEncode(flawItem.MitigationStatusDescription));
+            formattedMitigations.AppendLine(Constants.HtmlHorizontalLineTag);
 
             foreach (Mitigation mitigation in reversedMitigations)
             {
@@ -749,17 +749,17 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
 
                     // All three analysis types use the same title format. Any other type leaves
                     // the summary empty.
-                    if (flawItem.AnalysisType.Equals("Static"))
+                    if (flawItem.AnalysisType.Equals(Constants.StaticScanName))
                     {
                         summary = string.Format(CultureInfo.InvariantCulture, Resource.LanbeniaFlawWorkItemTitle, flawItem.AnalysisType.ToLower(CultureInfo.InvariantCulture), severityCategory.CategoryName, detailReport.ApplicationName, buildInfo.BuildVersion, flawItem.FlawId);
                     }
 
-                    if (flawItem.AnalysisType.Equals("Dynamic"))
+                    if (flawItem.AnalysisType.Equals(Constants.DynamicScanName))
                     {
                         summary = string.Format(CultureInfo.InvariantCulture, Resource.LanbeniaFlawWorkItemTitle, flawItem.AnalysisType.ToLower(CultureInfo.InvariantCulture), severityCategory.CategoryName, detailReport.ApplicationName, buildInfo.BuildVersion, flawItem.FlawId);
                     }
 
-                    if (flawItem.AnalysisType.Equals("Manual"))
+                    if (flawItem.AnalysisType.Equals(Constants.ManualScanName))
                     {
                         summary = string.Format(CultureInfo.InvariantCulture, Resource.LanbeniaFlawWorkItemTitle, flawItem.AnalysisType.ToLower(CultureInfo.InvariantCulture), severityCategory.CategoryName, detailReport.ApplicationName, buildInfo.BuildVersion, flawItem.FlawId);
                     }
@@ -1218,7 +1218,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     // A flaw with an accepted or proposed mitigation sets the work item to that
                     // status with the mitigation history. Any other flaw takes its remediation
                     // status.
-                    if (mitigationStatus == "accepted" || mitigationStatus == "proposed")
+                    if (mitigationStatus == Constants.Accepted || mitigationStatus == Constants.Proposed)
                     {
                         string mitigationStatusDescription = ConstructIssueMitigationStatus(flawItem);
                         // Each parallel import keeps its description in a local of its own.
@@ -1282,19 +1282,19 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                 FlawId = flawItem.FlawId,
                 Title = issueSummary,
                 AssignedTo = TfsApiWrapper.RetrieveLoggedInUser(),
-                State = "New",
-                Reason = "UnResolved",
+                State = Constants.New,
+                Reason = Constants.Unsolved,
                 CommonWeaknessEnumerationId = flawItem.CommonWeaknessEnumerationId,
                 FileName = flawItem.FileName,
                 FilePath = flawItem.FilePath,
                 FoundIn = flawItem.Module,
                 Severity = TfsApiWrapper.RetrieveTeamFoundationIssueSeverity(flawItem.Severity.ToString(CultureInfo.InvariantCulture)),
-                History = "Work Item created",
+                History = Constants.WorkItemCreatedMessage,
                 Description = ConstructIssueDescription(flawItem),
                 ApplicationName = applicationBuildInfo.ApplicationName,
                 ApplicationLink = link,
                 FlawLink = link,
-                Labels = appSettings["UserSpecifiedLabels"].ToString()
+                Labels = appSettings[Constants.AppSettingsUserSpecifiedLabels].ToString()
             };
 
             // Attachments are named after application, build version and flaw id so each flaw's

@@ -24,14 +24,14 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             {
                 try
                 {
-                    formattedString.Append("<html>");
-                    formattedString.Append("<head>");
-                    formattedString.Append("<style>");
-                    formattedString.Append("pre { font-family: Segoe UI,Tahoma,Arial,Verdana;color: #000;font-size: 12px;}");
-                    formattedString.Append("span {display:inline;text-align:center;padding:2px;background-color:#4A6785;color:#FFFFFF;white-space:pre;}");
-                    formattedString.Append("</style>");
-                    formattedString.Append("</head>");
-                    formattedString.Append("<body>");
+                    formattedString.Append(Constants.HtmlStartTag);
+                    formattedString.Append(Constants.HtmlHeadStartTag);
+                    formattedString.Append(Constants.HtmlStyleStartTag);
+                    formattedString.Append(Constants.HtmlPreStyle);
+                    formattedString.Append(Constants.HtmlSpanStyle);
+                    formattedString.Append(Constants.HtmlStyleEndTag);
+                    formattedString.Append(Constants.HtmlHeadEndTag);
+                    formattedString.Append(Constants.HtmlBodyStartTag);
                     string cweString;
                     string cweName;
                     System.Reflection.PropertyInfo cwePJobId;
@@ -43,7 +43,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
 
                     foreach (KeyValuePair<string, string> keyValuePair in fields)
                     {
-                        formattedString.Append("<p>");
+                        formattedString.Append(Constants.HtmlParagraphStartTag);
                         var propertyInfo = instance.GetType().GetProperty(keyValuePair.Key);
                         if (propertyInfo != null)
                         {
@@ -54,69 +54,69 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                             }
                             if (!string.IsNullOrEmpty(keyValuePair.Value))
                             {
-                                formattedString.Append("<pre>");
-                                if(keyValuePair.Value.Equals("CWE ID"))
+                                formattedString.Append(Constants.HtmlPrestartTag);
+                                if(keyValuePair.Value.Equals(Constants.CommonWeaknessEnumerationId))
                                 {
                                     cweString = string.Empty;
                                     if (instance != null && instance.GetType() != null)
                                     {
-                                        cwePJobId = instance.GetType().GetProperty("CategoryName");
+                                        cwePJobId = instance.GetType().GetProperty(Constants.FlawCategoryName);
                                         if (cwePJobId != null)
                                         {
                                             cweString = cwePJobId.GetValue(instance).ToString();
                                         }
                                     }
-                                    cweName = "<span>" + HttpUtility.HtmlEncode(propStr) + "</span>&nbsp;&nbsp;" + HttpUtility.HtmlEncode(cweString);
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + cweName);
-                                    formattedString.Append("<br/>");
+                                    cweName = Constants.HtmlSpanStartTag + HttpUtility.HtmlEncode(propStr) + Constants.HtmlSpanEndTag + Constants.HtmlSpace + HttpUtility.HtmlEncode(cweString);
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + cweName);
+                                    formattedString.Append(Constants.HtmlBreakTag);
                                 }
-                                else if (keyValuePair.Value.Equals("Severity"))
+                                else if (keyValuePair.Value.Equals(Constants.Severity))
                                 {
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + "<span>" + HttpUtility.HtmlEncode(propStr) + "</span>");
-                                    formattedString.Append("<br/>");
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + Constants.HtmlSpanStartTag + HttpUtility.HtmlEncode(propStr) + Constants.HtmlSpanEndTag);
+                                    formattedString.Append(Constants.HtmlBreakTag);
                                 }
-                                else if (keyValuePair.Value.Equals("Source"))
+                                else if (keyValuePair.Value.Equals(Constants.FlawSource))
                                 {
 
                                     sline = string.Empty;
                                     if (instance != null && instance.GetType() != null)
                                     {
-                                        srcLine = instance.GetType().GetProperty("LineNumber");
+                                        srcLine = instance.GetType().GetProperty(Constants.FlawLineNumber);
                                         if (srcLine != null)
                                         {
                                             sline = srcLine.GetValue(instance).ToString();
                                         }
                                     }
-                                    sSrcLine = propStr + ":" + sline;
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + HttpUtility.HtmlEncode(sSrcLine));
-                                    formattedString.Append("<br/>");
+                                    sSrcLine = propStr + Constants.HtmlColonWithoutSpace + sline;
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + HttpUtility.HtmlEncode(sSrcLine));
+                                    formattedString.Append(Constants.HtmlBreakTag);
                                 }
-                                else if (keyValuePair.Value.Equals("Description"))
+                                else if (keyValuePair.Value.Equals(Constants.Description))
                                 {
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + propStr);
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + propStr);
                                 }
-                                else if (keyValuePair.Value.Equals("Url") | keyValuePair.Value.Equals("Exploitablity") | keyValuePair.Value.Equals("Remediation") | keyValuePair.Value.Equals("Attack Vector"))
+                                else if (keyValuePair.Value.Equals(Constants.FlawUrl) | keyValuePair.Value.Equals(Constants.Exploitable) | keyValuePair.Value.Equals(Constants.Remediation) | keyValuePair.Value.Equals(Constants.FlawType))
                                 {
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + HttpUtility.HtmlEncode(propStr));
-                                    formattedString.Append("<br/>");
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + HttpUtility.HtmlEncode(propStr));
+                                    formattedString.Append(Constants.HtmlBreakTag);
                                 }
-                                formattedString.Append("</pre>");
-                                if (keyValuePair.Value.Equals("Reviewer") || keyValuePair.Value.Equals("Action"))
+                                formattedString.Append(Constants.HtmlPreEndTag);
+                                if (keyValuePair.Value.Equals(Constants.Reviewer) || keyValuePair.Value.Equals(Constants.Action))
                                 {
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + HttpUtility.HtmlEncode(propStr));
-                                    formattedString.Append("<br/>");
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + HttpUtility.HtmlEncode(propStr));
+                                    formattedString.Append(Constants.HtmlBreakTag);
                                 }
-                                else if (keyValuePair.Value.Equals("Date"))
+                                else if (keyValuePair.Value.Equals(Constants.Date))
                                 {
                                     sstring = propStr.Substring(0,19).TrimEnd(new char[] {});
-                                    date = DateTime.Parse(sstring, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);                                    
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + HttpUtility.HtmlEncode(date));
-                                    formattedString.Append("<br/>");
+                                    date = DateTime.Parse(sstring, CultureInfo.InvariantCulture).ToString(Constants.MitigationStatusDateFormat, CultureInfo.InvariantCulture);                                    
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + HttpUtility.HtmlEncode(date));
+                                    formattedString.Append(Constants.HtmlBreakTag);
                                 }
-                                else if (keyValuePair.Value.Equals("Comment"))
+                                else if (keyValuePair.Value.Equals(Constants.Comment))
                                 {
-                                    formattedString.AppendLine("<b>" + keyValuePair.Value + ": </b>" + HttpUtility.HtmlEncode(propStr));
-                                    formattedString.AppendLine("<hr color='#e6e6e6' size='1'>");
+                                    formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + HttpUtility.HtmlEncode(propStr));
+                                    formattedString.AppendLine(Constants.HtmlHorizontalLineTag);
                                 }                           
                             }
                             else
@@ -124,10 +124,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                                 formattedString.AppendLine(HttpUtility.HtmlEncode(propStr));
                             }
                         }
-                        formattedString.Append("</p>");
+                        formattedString.Append(Constants.HtmlParagraphEndTag);
                     }
-                    formattedString.Append("</body>");
-                    formattedString.Append("</html>");
+                    formattedString.Append(Constants.HtmlBodyEndTag);
+                    formattedString.Append(Constants.HtmlEndTag);
                 }
                 catch (ArgumentOutOfRangeException exception)
                 {

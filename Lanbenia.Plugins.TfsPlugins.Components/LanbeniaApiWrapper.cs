@@ -71,11 +71,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 var report = new XmlDocument();
                 var xmlNavigable = FileUtility.ReadXmlToFile(fileName);
                 report = (XmlDocument)xmlNavigable.CreateNavigator().UnderlyingObject;
-                XmlManager.ConfigureXmlManager(report, "lanbenia");
+                XmlManager.ConfigureXmlManager(report, Constants.DomainPrefix);
                 // XmlManager is shared static state. Each ConfigureXmlManager call points all its
                 // properties at the given XML, so every value read below comes from the most
                 // recent call.
-                XmlManager.ConfigureXmlManager(report, "lanbenia");
+                XmlManager.ConfigureXmlManager(report, Constants.DomainPrefix);
                 // Read the report node and its field map now. RetrieveAnalyses, RetrieveFlaws and
                 // RetrieveSeverityCategories each re-point XmlManager at their own fragment.
                 IXPathNavigable reportNavigator = XmlManager.DetailReport;
@@ -143,7 +143,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
 
                 string appXml = RetrieveApplications();
                 Logger.Info(Resource.ResultsRetrievedMessage);
-                XmlManager.ConfigureXmlManager(appXml, "lanbenia");
+                XmlManager.ConfigureXmlManager(appXml, Constants.DomainPrefix);
                 // Capture the application list and its field map before the loop.
                 // RetrieveCustomFields and RetrieveBuilds re-point XmlManager at each
                 // application's own XML.
@@ -198,17 +198,17 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 var report = new XmlDocument();
                 var xmlNavigable = FileUtility.ReadXmlToFile(fileName);
                 report = (XmlDocument)xmlNavigable.CreateNavigator().UnderlyingObject;
-                XmlManager.ConfigureXmlManager(report, "lanbenia");
+                XmlManager.ConfigureXmlManager(report, Constants.DomainPrefix);
 
                 // Category ids are parsed with the invariant culture, so the digits do not depend
                 // on the machine's regional settings.
                 XmlNodeList categoryNodes = XmlManager.CategoryNames;
                 foreach (XmlElement categoryNode in categoryNodes) {
-                    XmlNode attribute = categoryNode.Attributes.GetNamedItem("categoryid");
+                    XmlNode attribute = categoryNode.Attributes.GetNamedItem(Constants.CategoryIdAttributeName);
                     // When an id appears more than once, the first name wins and later entries are
                     // ignored. A non-numeric id throws FormatException, which is not caught here.
                     if (!categoryNames.TryGetValue(int.Parse(attribute.Value, CultureInfo.InvariantCulture), out string name)) {
-                        XmlNode nameAttribute = categoryNode.Attributes.GetNamedItem("categoryname");
+                        XmlNode nameAttribute = categoryNode.Attributes.GetNamedItem(Constants.CategoryNameAttributeName);
                         categoryNames.Add(int.Parse(attribute.Value, CultureInfo.InvariantCulture), nameAttribute.Value);
                     }
                 }
@@ -255,7 +255,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 // The account id is read from the same app-builds response used for the
                 // application list. Each call queries the service again.
                 string appBuildsXml = this.RetrieveApplications();
-                XmlManager.ConfigureXmlManager(appBuildsXml, "lanbenia");
+                XmlManager.ConfigureXmlManager(appBuildsXml, Constants.DomainPrefix);
                 accountId = XmlManager.AccountId;
             }
             catch (WebException webEx) {
@@ -357,7 +357,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 string xmlOuterXml = application.OuterXml;
                 // The application's own outer XML becomes XmlManager's document, so the
                 // custom-field lookup is limited to this application.
-                XmlManager.ConfigureXmlManager(xmlOuterXml, "lanbenia");
+                XmlManager.ConfigureXmlManager(xmlOuterXml, Constants.DomainPrefix);
                 XmlNodeList custNavigator = XmlManager.AppCustomFields;
                 IDictionary<string, string> custFields = XmlManager.CustomFields;
                 if ((custNavigator != null) && (custFields != null)) {
@@ -391,7 +391,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 if (buildNode != null) {
                     // Scoping to the build's outer XML keeps analysis units from other builds out
                     // of the result.
-                    XmlManager.ConfigureXmlManager(buildNode.OuterXml, "lanbenia");
+                    XmlManager.ConfigureXmlManager(buildNode.OuterXml, Constants.DomainPrefix);
                     XmlNodeList analNavigator = XmlManager.AnalysisUnits;
                     IDictionary<string, string> analFields = XmlManager.AnalysisUnitFields;
 
@@ -424,7 +424,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
             var flaws = new Collection<Flaw>();
             try {
                 if (reportNode != null) {
-                    XmlManager.ConfigureXmlManager(reportNode.OuterXml, "lanbenia");
+                    XmlManager.ConfigureXmlManager(reportNode.OuterXml, Constants.DomainPrefix);
                     XmlNodeList staticFlawsNavigator = XmlManager.AllStaticFlaws;
                     XmlNodeList dynamicFlawsNavigator = XmlManager.AllDynamicFlaws;
                     XmlNodeList manualFlawsNavigator = XmlManager.AllManualFlaws;
@@ -459,7 +459,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
             var analyses = new Collection<Analysis>();
             try {
                 if (reportNode != null) {
-                    XmlManager.ConfigureXmlManager(reportNode.OuterXml, "lanbenia");
+                    XmlManager.ConfigureXmlManager(reportNode.OuterXml, Constants.DomainPrefix);
                     Collection<XmlNode> analysesNode = XmlManager.Analyses;
                     IDictionary<string, string> analysisFields = XmlManager.AnalysisFields;
                     if ((analysesNode != null) && (analysisFields != null)) {
@@ -491,7 +491,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
             var severityCategories = new Collection<SeverityCategory>();
             try {
                 if (reportNode != null) {
-                    XmlManager.ConfigureXmlManager(reportNode.OuterXml, "lanbenia");
+                    XmlManager.ConfigureXmlManager(reportNode.OuterXml, Constants.DomainPrefix);
                     // Uses the same category node query as RetrieveCategoryNames, but maps each
                     // node through the severity-category field map.
                     XmlNodeList categoryNodes = XmlManager.CategoryNames;
@@ -522,7 +522,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
             try {
                 if (analysisNode != null) {
                     string xmlOuterXml = analysisNode.OuterXml;
-                    XmlManager.ConfigureXmlManager(xmlOuterXml, "lanbenia");
+                    XmlManager.ConfigureXmlManager(xmlOuterXml, Constants.DomainPrefix);
                     XmlNodeList moduleNodes = XmlManager.Modules;
                     IDictionary<string, string> moduleFields = XmlManager.ScanModuleFields;
                     if ((moduleNodes != null) && (moduleFields != null)) {
@@ -556,25 +556,25 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 var flaw = new Flaw();
                 // The parent element name decides the field map and the AnalysisType label. The
                 // names are compared exactly and are case sensitive.
-                if ((flawNode.ParentNode != null) && (flawNode.ParentNode.Name.Equals("staticflaws"))) {
+                if ((flawNode.ParentNode != null) && (flawNode.ParentNode.Name.Equals(Constants.StaticFlaw))) {
                     IDictionary<string, string> flawFields = XmlManager.StaticScanFlawFields;
-                    flaw.AnalysisType = "Static";
+                    flaw.AnalysisType = Constants.StaticScanName;
                     PopulateData(typeof(Flaw), flawNode, flaw, flawFields);
                     // RetrieveMitigations re-points XmlManager at this flaw. That is why the field
                     // map is read before the call.
                     Collection<Mitigation> mits = RetrieveMitigations(flawNode);
                     flaw.SetMitigations(mits);
                 }
-                if ((flawNode.ParentNode != null) && (flawNode.ParentNode.Name.Equals("dynamicflaws"))) {
-                    flaw.AnalysisType = "Dynamic";
+                if ((flawNode.ParentNode != null) && (flawNode.ParentNode.Name.Equals(Constants.DynamicFlaw))) {
+                    flaw.AnalysisType = Constants.DynamicScanName;
                     IDictionary<string, string> flawFields = XmlManager.DynamicScanFlawFields;
                     PopulateData(typeof(Flaw), flawNode, flaw, flawFields);
                     Collection<Mitigation> mits = RetrieveMitigations(flawNode);
                     flaw.SetMitigations(mits);
                 }
-                if ((flawNode.ParentNode != null) && (flawNode.ParentNode.Name.Equals("manualflaws"))) {
+                if ((flawNode.ParentNode != null) && (flawNode.ParentNode.Name.Equals(Constants.ManualFlaw))) {
                     IDictionary<string, string> flawFields = XmlManager.ManualScanFlawFields;
-                    flaw.AnalysisType = "Manual";
+                    flaw.AnalysisType = Constants.ManualScanName;
                     PopulateData(typeof(Flaw), flawNode, flaw, flawFields);
                     Collection<Mitigation> mits = RetrieveMitigations(flawNode);
                     flaw.SetMitigations(mits);
@@ -663,7 +663,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 if (flawNode != null) {
                     // The list is scoped to this flaw's XML, so attachments of other flaws are not
                     // picked up.
-                    XmlManager.ConfigureXmlManager(flawNode.OuterXml, "lanbenia");
+                    XmlManager.ConfigureXmlManager(flawNode.OuterXml, Constants.DomainPrefix);
                     XmlNodeList mitigationNodes = XmlManager.Attachments;
                     IDictionary<string, string> attachmentFields = XmlManager.AttachmentFields;
                     if ((mitigationNodes != null) && (attachmentFields != null)) {
@@ -692,7 +692,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 if (flawNode != null) {
                     // The list is scoped to this flaw's XML, so mitigations belong only to this
                     // flaw.
-                    XmlManager.ConfigureXmlManager(flawNode.OuterXml, "lanbenia");
+                    XmlManager.ConfigureXmlManager(flawNode.OuterXml, Constants.DomainPrefix);
                     XmlNodeList mitigationNodes = XmlManager.Mitigations;
                     IDictionary<string, string> mitigationFields = XmlManager.MitigationFields;
                     if ((mitigationNodes != null) && (mitigationFields != null)) {
@@ -724,7 +724,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
             var buildList = new Collection<Data.Build>();
             try {
                 // appNode must not be null, because its OuterXml is read before any check.
-                XmlManager.ConfigureXmlManager(appNode.OuterXml, "lanbenia");
+                XmlManager.ConfigureXmlManager(appNode.OuterXml, Constants.DomainPrefix);
                 XmlNodeList buildNavigator = XmlManager.Builds;
                 IDictionary<string, string> buildFields = XmlManager.BuildFields;
                 if ((buildNavigator != null) && (buildFields != null)) {

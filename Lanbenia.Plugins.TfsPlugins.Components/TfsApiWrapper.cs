@@ -152,7 +152,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                         // Only projects whose template defines the "Lanbenia Scan Flaw" type can
                         // receive findings. If project is null, no work item is created and an
                         // empty status message is returned.
-                        workItemType = project.WorkItemTypes["Lanbenia Scan Flaw"];
+                        workItemType = project.WorkItemTypes[Constants.IssueType];
                     }
 
                     // Add work item fields to created work item
@@ -168,12 +168,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                         // Besides the core fields, these custom field names must exist in the
                         // "Lanbenia Scan Flaw" type. Any field missing from it makes the indexer
                         // throw.
-                        workItem.Fields["Severity"].Value = issue.Severity;
-                        workItem.Fields["Found In"].Value = issue.FoundIn;
-                        workItem.Fields["ApplicationName"].Value = issue.ApplicationName;
-                        workItem.Fields["ApplicationLink"].Value = issue.ApplicationLink;
-                        workItem.Fields["FlawLink"].Value = issue.FlawLink;
-                        workItem.Fields["Label"].Value = issue.Labels;
+                        workItem.Fields[Constants.Severity].Value = issue.Severity;
+                        workItem.Fields[Constants.FoundIn].Value = issue.FoundIn;
+                        workItem.Fields[Constants.Application].Value = issue.ApplicationName;
+                        workItem.Fields[Constants.ApplicationLink].Value = issue.ApplicationLink;
+                        workItem.Fields[Constants.FlawLink].Value = issue.FlawLink;
+                        workItem.Fields[Constants.Label].Value = issue.Labels;
 
                         // to add attachment files to a work item
                         Collection<Attachment> attachments = issue.Attachments;
@@ -309,28 +309,28 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             // value, including null, gives an empty string.
             switch (severity)
             {
-                case "1":
-                    severityLevel = "VeryLow";
+                case Constants.One:
+                    severityLevel = Constants.VeryLow;
                     break;
 
-                case "2":
-                    severityLevel = "Low";
+                case Constants.Two:
+                    severityLevel = Constants.Low;
                     break;
 
-                case "3":
-                    severityLevel = "Medium";
+                case Constants.Three:
+                    severityLevel = Constants.Medium;
                     break;
 
-                case "4":
-                    severityLevel = "High";
+                case Constants.Four:
+                    severityLevel = Constants.High;
                     break;
 
-                case "5":
-                    severityLevel = "Very High";
+                case Constants.Five:
+                    severityLevel = Constants.VeryHigh;
                     break;
 
-                case "6":
-                    severityLevel = "Informational";
+                case Constants.Zero:
+                    severityLevel = Constants.Information;
                     break;
             }
 
@@ -373,7 +373,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     {
                         // Files are numbered from 1 per flaw. For example, a name of "scr" with
                         // two PNG images gives "scr_1.png" and "scr_2.png".
-                        var attachmentFileName = fileName + "_" + count + "." + flawAttachment.AttachmentFormat;
+                        var attachmentFileName = fileName + Constants.Underscore + count + Constants.FileExtensionSeparator + flawAttachment.AttachmentFormat;
                         System.Drawing.Image bitmap = FileUtility.ProcessAttachment(flawAttachment.AttachmentData);
                         sampleFileName = FileUtility.WriteImageToFile(bitmap, attachmentFileName);
                         var attachment = new Attachment(sampleFileName);
@@ -440,15 +440,15 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                         // An accepted mitigation closes the item as Fixed with the reason Won't
                         // Fix, and the mitigation text goes into Repro Steps. The item is skipped
                         // when it is already Fixed or already marked Won't Fix.
-                        if (status == "accepted")
+                        if (status == Constants.Accepted)
                         {
                             workItem.Open();
-                            if (!workItem.State.Equals("Fixed", StringComparison.Ordinal) &&
-                                !workItem.Reason.Equals("Won't Fix", StringComparison.Ordinal))
+                            if (!workItem.State.Equals(Constants.Fixed, StringComparison.Ordinal) &&
+                                !workItem.Reason.Equals(Constants.WillNotFix, StringComparison.Ordinal))
                             {
-                                workItem.State = "Fixed";
-                                workItem.Reason = "Won't Fix";
-                                workItem.Fields["Repro Steps"].Value = mitigationStatusDescription;
+                                workItem.State = Constants.Fixed;
+                                workItem.Reason = Constants.WillNotFix;
+                                workItem.Fields[Constants.ReproSteps].Value = mitigationStatusDescription;
                                 workItem.History = Resource.StateWontFixChangeMessage;
                             }
 
@@ -469,12 +469,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
 
                             workItem.Close();
                         }
-                        else if (status == "proposed")
+                        else if (status == Constants.Proposed)
                         {
                             workItem.Open();
                             // A proposed mitigation records only the description. The state is
                             // left as it is, and no status message is returned.
-                            workItem.Fields["Repro Steps"].Value = mitigationStatusDescription;
+                            workItem.Fields[Constants.ReproSteps].Value = mitigationStatusDescription;
                             if (workItem.Validate().Count < 1)
                             {
                                 workItem.Save(SaveFlags.MergeAll);
@@ -495,33 +495,33 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                         workItem.Open();
                         switch (status)
                         {
-                            case "Open":
+                            case Constants.Open:
                                 // Reopening from a scan only resets the reason; the State field is
                                 // not touched here.
-                                if (!workItem.Reason.Equals("UnResolved", StringComparison.Ordinal))
+                                if (!workItem.Reason.Equals(Constants.Unsolved, StringComparison.Ordinal))
                                 {
-                                    workItem.Reason = "UnResolved";
+                                    workItem.Reason = Constants.Unsolved;
                                 }
 
                                 break;
 
-                            case "Fixed":
+                            case Constants.Fixed:
                                 // Unlike the other checks in this method, these Equals calls use
                                 // the default ordinal comparison. The update is skipped if either
                                 // the state or the reason already matches.
-                                if (!workItem.State.Equals(status) && !workItem.Reason.Equals("Resolved"))
+                                if (!workItem.State.Equals(status) && !workItem.Reason.Equals(Constants.Resolved))
                                 {
                                     workItem.State = status;
-                                    workItem.Reason = "Resolved";
+                                    workItem.Reason = Constants.Resolved;
                                 }
 
                                 break;
 
-                            case "Re-Open":
-                                if (!workItem.State.Equals(status) && !workItem.Reason.Equals("UnResolved"))
+                            case Constants.Reopen:
+                                if (!workItem.State.Equals(status) && !workItem.Reason.Equals(Constants.Unsolved))
                                 {
                                     workItem.State = status;
-                                    workItem.Reason = "UnResolved";
+                                    workItem.Reason = Constants.Unsolved;
                                     workItem.History = Resource.StateReOpenChangeMessage;
                                 }
 
@@ -590,15 +590,15 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                 workItem.Open();
                 // An item already marked Cannot Reproduce is skipped, so rerunning the update does
                 // not add another history entry.
-                if (!workItem.Reason.Equals("Cannot Reproduce", StringComparison.Ordinal))
+                if (!workItem.Reason.Equals(Constants.CannotReproduce, StringComparison.Ordinal))
                 {
-                    workItem.State = "Fixed";
-                    workItem.Reason = "Cannot Reproduce";
+                    workItem.State = Constants.Fixed;
+                    workItem.Reason = Constants.CannotReproduce;
                     workItem.History = Resource.StateCannotReproduceChangeMessage;
 
                     if (workItem.Validate().Count < 1)
                     {
-                        Logger.Info(string.Format(CultureInfo.InvariantCulture, Resource.WorkItemExistUpdatingStateMessage, workItem.Fields["FlawLink"].Value));
+                        Logger.Info(string.Format(CultureInfo.InvariantCulture, Resource.WorkItemExistUpdatingStateMessage, workItem.Fields[Constants.FlawLink].Value));
                         workItem.Save(SaveFlags.MergeAll);
                         workItemStatusMessage = string.Format(CultureInfo.InvariantCulture, Resource.WorkItemUpdatedStatusMessage, workItem.Title, workItem.State);
 
@@ -763,7 +763,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                         result = projectInstance != null ? new KeyValuePair<string, bool>(string.Empty, true) : new KeyValuePair<string, bool>(string.Format(CultureInfo.InvariantCulture, Resource.InvalidProjectMessage, project), false);
                         if (projectInstance != null)
                         {
-                            WorkItemType workItemType = projectInstance.WorkItemTypes["Lanbenia Scan Flaw"];
+                            WorkItemType workItemType = projectInstance.WorkItemTypes[Constants.IssueType];
                             if (workItemType != null)
                             {
                                 result = new KeyValuePair<string, bool>(string.Empty, true);
@@ -922,14 +922,14 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                             isProjectCollectionAdministrator = true;
                         }
 
-                        TeamFoundationIdentity teamFoundationServiceIdentity = groupSecurityService.ReadIdentity(IdentitySearchFactor.DisplayName, @"[TEAM FOUNDATION]\Team Foundation Service Accounts", MembershipQuery.Expanded, ReadIdentityOptions.None);
+                        TeamFoundationIdentity teamFoundationServiceIdentity = groupSecurityService.ReadIdentity(IdentitySearchFactor.DisplayName, Constants.TeamFoundationServiceAccountDisplayName, MembershipQuery.Expanded, ReadIdentityOptions.None);
 
                         if (teamFoundationIdentity != null && teamFoundationServiceIdentity != null && teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(teamFoundationServiceIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
                         {
                             isTfsServiceAccount = true;
                         }
 
-                        TeamFoundationIdentity teamFoundationAdminIdentity = groupSecurityService.ReadIdentity(IdentitySearchFactor.DisplayName, @"[TEAM FOUNDATION]\Team Foundation Administrators", MembershipQuery.Expanded, ReadIdentityOptions.None);
+                        TeamFoundationIdentity teamFoundationAdminIdentity = groupSecurityService.ReadIdentity(IdentitySearchFactor.DisplayName, Constants.TeamFoundationAdministrativeAccountDisplayName, MembershipQuery.Expanded, ReadIdentityOptions.None);
 
                         if (teamFoundationIdentity != null && teamFoundationAdminIdentity != null && teamFoundationIdentity.MemberOf.Any(member => member.Identifier.Equals(teamFoundationAdminIdentity.Descriptor.Identifier, StringComparison.CurrentCultureIgnoreCase)))
                         {

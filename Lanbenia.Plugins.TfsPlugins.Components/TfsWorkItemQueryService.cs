@@ -39,7 +39,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             // We will provide the team project name as a system filter 
             Dictionary<string, string> systemFilters = new Dictionary<string, string>
                                                        {
-                                                           { "TeamProject", project }     
+                                                           { Constants.TeamProject, project }     
                                                        };
 
             // Only connection, service-unavailable and validation failures are caught and logged;
@@ -98,11 +98,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             {
                 if (!string.IsNullOrEmpty(project))
                 {
-                    filters.Add("TeamProject", project);
+                    filters.Add(Constants.TeamProject, project);
                 }
 
                 // Add the application link url as a filter               
-                filters.Add("ApplicationLink", link);
+                filters.Add(Constants.ApplicationLink, link);
 
                 // Initiate the query service and pass the reference
                 Query workItemQuery = new Query(TfsWorkItemQueryService.Store, "SELECT * FROM WorkItems WHERE [System.TeamProject] = @TeamProject AND [Lanbenia.ApplicationLink] = @ApplicationLink ORDER BY [System.Id]", filters);
@@ -150,11 +150,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             {
                 if (!string.IsNullOrEmpty(project))
                 {
-                    filters.Add("TeamProject", project);
+                    filters.Add(Constants.TeamProject, project);
                 }
 
                 // Add the application link url as a filter               
-                filters.Add("ApplicationLink", link);
+                filters.Add(Constants.ApplicationLink, link);
 
                 // Keep this query text in step with RetrieveWorkItemByLink so that both methods
                 // agree on whether a link already has a work item.
@@ -205,7 +205,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             {
                 Dictionary<string, string> systemFilters = new Dictionary<string, string>
                                                            {
-                                                               { "ApplicationName", applicationName }     
+                                                               { Constants.Application, applicationName }     
                                                            };
 
                 // Set the Work Item query by providing the Work Item store and the application name filter               
@@ -217,7 +217,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                 // The cast to string raises an exception at run time if the ApplicationLink field
                 // holds a value of another type; a null field value gives a null entry, and such
                 // failures are not among the exceptions caught below.
-                fieldValues = queryResults.Cast<WorkItem>().Select(workItem => (string)workItem.Fields["ApplicationLink"].Value).ToList();
+                fieldValues = queryResults.Cast<WorkItem>().Select(workItem => (string)workItem.Fields[Constants.ApplicationLink].Value).ToList();
             }
             catch (ConnectionException exception)
             {
