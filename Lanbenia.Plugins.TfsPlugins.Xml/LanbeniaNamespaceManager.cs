@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
+using Lanbenia.Plugins.TfsPlugins.Common;
 
 namespace Lanbenia.Plugins.TfsPlugins.Xml
 {
@@ -25,11 +26,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                 XmlDocument xmlDocument = (XmlDocument)nav.UnderlyingObject;
 
                 // Add namespace for the root node.
-                foreach (XmlNode child in xmlDocument.ChildNodes.Cast<XmlNode>().Where(child => child.Attributes != null && child.Attributes["xmlns"] != null))
+                foreach (XmlNode child in xmlDocument.ChildNodes.Cast<XmlNode>().Where(child => child.Attributes != null && child.Attributes[Constants.XmlnsAttributeName] != null))
                 {
                     // Only the first top-level node that has an xmlns attribute is used, and the
                     // prefix is bound to it.
-                    AddNamespace(prefix, child.Attributes["xmlns"].Value);
+                    AddNamespace(prefix, child.Attributes[Constants.XmlnsAttributeName].Value);
                     return;
                 }
 

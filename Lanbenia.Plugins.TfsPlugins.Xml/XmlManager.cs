@@ -49,10 +49,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                 // The {0} placeholders in every query are replaced with NamespacePrefix. The
                 // prefix has to be the one that nsmgr registered, or the XPath fails to resolve
                 // it.
-                XmlNode node = RetrieveSingleNode("//{0}:application[@app_id]");
+                XmlNode node = RetrieveSingleNode(Constants.XPathApplicationElementWithAppId);
                 // The query only matches elements that carry app_id, so the attribute lookup
                 // cannot be null when a node is found.
-                return node == null ? null : node.Attributes["app_id"].Value;
+                return node == null ? null : node.Attributes[Constants.AppIdAttributeName].Value;
             }
         }
 
@@ -65,9 +65,9 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
             {
                 // The cast is to XmlElement because an XPath element step only returns elements. A
                 // null result passes through the cast unchanged.
-                XmlElement node = (XmlElement)RetrieveSingleNode("//{0}:applicationbuilds[@account_id]");
+                XmlElement node = (XmlElement)RetrieveSingleNode(Constants.XPathAppListElementWithAccountId);
 
-                return node == null ? null : node.Attributes.GetNamedItem("account_id").Value;
+                return node == null ? null : node.Attributes.GetNamedItem(Constants.XPathAccountIdAttributeName).Value;
             }
         }
 
@@ -78,7 +78,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:mitigations/{0}:mitigation");
+                return RetrieveNodes(Constants.XPathMitigationElement);
             }
         }
 
@@ -89,7 +89,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:appendix/{0}:screenshot");
+                return RetrieveNodes(Constants.XPathAttachmentElement);
             }
         }
 
@@ -100,7 +100,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:staticflaws/{0}:flaw");
+                return RetrieveNodes(Constants.XPathAllFlawElementsStatic);
             }
         }
 
@@ -111,7 +111,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:dynamicflaws/{0}:flaw");
+                return RetrieveNodes(Constants.XPathAllFlawElementsDynamic);
             }
         }
 
@@ -122,7 +122,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:manualflaws/{0}:flaw");
+                return RetrieveNodes(Constants.XPathAllFlawElementsManual);
             }
         }
 
@@ -133,7 +133,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:modules/{0}:module");
+                return RetrieveNodes(Constants.XPathModulesElement);
             }
         }
 
@@ -144,7 +144,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:applicationbuilds/{0}:application");
+                return RetrieveNodes(Constants.XPathApplicationElement);
             }
         }
 
@@ -157,7 +157,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
             {
                 // Only build elements that carry both build_id and version are returned. Builds
                 // missing either attribute are silently left out.
-                return RetrieveNodes("//{0}:build[@build_id and @version]");
+                return RetrieveNodes(Constants.XPathBuildElementsWithBuildIdVersion);
             }
         }
 
@@ -168,7 +168,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:application/{0}:customfield");
+                return RetrieveNodes(Constants.XPathApplicationWithCustomFields);
             }
         }
 
@@ -179,7 +179,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:analysis_unit[@analysis_type]");
+                return RetrieveNodes(Constants.XPathAnalysisUnitElement);
             }
         }
 
@@ -190,7 +190,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveNodes("//{0}:category[@categoryid and @categoryname]");
+                return RetrieveNodes(Constants.XPathCategoryElementWithCategoryIdCategoryName);
             }
         }
 
@@ -205,9 +205,9 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                 // from the report is skipped, so the collection can be empty but never holds
                 // nulls.
                 Collection<XmlNode> analyses = new Collection<XmlNode>();
-                XmlNode staticNode = RetrieveSingleNode("//{0}:static-analysis");
-                XmlNode dynamicNode = RetrieveSingleNode("//{0}:dynamic-analysis");
-                XmlNode manualNode = RetrieveSingleNode("//{0}:manual-analysis");
+                XmlNode staticNode = RetrieveSingleNode(Constants.XPathStaticAnalysisElement);
+                XmlNode dynamicNode = RetrieveSingleNode(Constants.XPathDynamicAnalysisElement);
+                XmlNode manualNode = RetrieveSingleNode(Constants.XPathManualAnalysisElement);
                 if (staticNode != null)
                 {
                     analyses.Add(staticNode);
@@ -235,7 +235,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
             get
             {
                 // Returns null unless the detailedreport element carries all four attributes.
-                return RetrieveSingleNode("//{0}:detailedreport[@app_name and @app_id and @version and @build_id]");
+                return RetrieveSingleNode(Constants.XPathDetailReportElementInfo);
             }
         }
 
@@ -246,7 +246,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Flaw/StaticFlaw");
+                return RetrieveFields(Constants.XPathStaticScanFields);
             }
         }
 
@@ -257,7 +257,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Flaw/DynamicFlaw");
+                return RetrieveFields(Constants.XPathDynamicScanFields);
             }
         }
 
@@ -268,7 +268,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Flaw/ManualFlaw");
+                return RetrieveFields(Constants.XPathManualScanFields);
             }
         }
 
@@ -279,7 +279,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/DescriptionFieldMappings/StaticFlaw");
+                return RetrieveFields(Constants.XPathStaticScanDescriptionFields);
             }
         }
 
@@ -290,7 +290,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/DescriptionFieldMappings/DynamicFlaw");
+                return RetrieveFields(Constants.XPathDynamicScanDescriptionFields);
             }
         }
 
@@ -301,7 +301,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/DescriptionFieldMappings/ManualFlaw");
+                return RetrieveFields(Constants.XPathManualScanDescriptionFields);
             }
         }
 
@@ -312,7 +312,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/DescriptionFieldMappings/Mitigation");
+                return RetrieveFields(Constants.XPathMitigationDescriptionFields);
             }
         }
 
@@ -326,7 +326,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                 // The element name in this mapping path is spelled as it stands in the embedded
                 // DataMapping resource. Renaming either one alone makes RetrieveFields fail on a
                 // null node.
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/AnlysisUnits");
+                return RetrieveFields(Constants.XPathAnalysisUnitFields);
             }
         }
 
@@ -337,7 +337,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/SeverityCategory");
+                return RetrieveFields(Constants.XPathSeverityCategoryFields);
             }
         }
 
@@ -348,7 +348,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Build");
+                return RetrieveFields(Constants.XPathBuildFields);
             }
         }
 
@@ -359,7 +359,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Application");
+                return RetrieveFields(Constants.XPathApplicationFields);
             }
         }
 
@@ -370,7 +370,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/DetailReport");
+                return RetrieveFields(Constants.XPathDetailReportFields);
             }
         }
 
@@ -381,7 +381,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Analysis");
+                return RetrieveFields(Constants.XPathAnalysisFields);
             }
         }
 
@@ -392,7 +392,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/ScanModule");
+                return RetrieveFields(Constants.XPathScanModuleFields);
             }
         }
 
@@ -403,7 +403,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Mitigation");
+                return RetrieveFields(Constants.XPathMitigationFields);
             }
         }
 
@@ -414,7 +414,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/Attachment");
+                return RetrieveFields(Constants.XPathAttachmentFields);
             }
         }
 
@@ -425,7 +425,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                return RetrieveFields("/DataMappings/InstanceFieldMapping/CustomField");
+                return RetrieveFields(Constants.XPathCustomFields);
             }
         }
 
@@ -539,7 +539,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                     xmlDocument.Load(fileName);
                     if (xmlDocument != null)
                     {
-                        XmlNodeList nodeList = xmlDocument.GetElementsByTagName("EncryptedData");
+                        XmlNodeList nodeList = xmlDocument.GetElementsByTagName(Constants.EncryptedData);
                         // If no EncryptedData element is present, the file is treated as plain
                         // text and read as it is.
                         if (nodeList.Count.Equals(0))
@@ -572,8 +572,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                             // NullReferenceException, which is not caught. A duplicate key makes
                             // ToDictionary throw ArgumentException.
                             settings = xmldoc.Root.Elements().ToDictionary(
-                                        element => (string)element.Attribute("key"),
-                                        element => (object)element.Attribute("value").Value);
+                                        element => (string)element.Attribute(Constants.ApplicationSettingAttributeKey),
+                                        element => (object)element.Attribute(Constants.ApplicationSettingAttributeValue).Value);
 
                             // The document is re-encrypted after the values have been read into
                             // the dictionary. The order matters, because xmldoc is a copy taken
@@ -628,7 +628,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
 
                     if (xmlDocument != null)
                     {
-                        XmlNodeList nodeList = xmlDocument.GetElementsByTagName("EncryptedData");
+                        XmlNodeList nodeList = xmlDocument.GetElementsByTagName(Constants.EncryptedData);
                         if (nodeList.Count != 0)
                         {
                             isEncrypted = Encryption.Decrypt(xmlDocument, "ApplicationSettings");
@@ -643,7 +643,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                                 // The key is placed between single quotes in the XPath. A key
                                 // containing a quote makes the expression invalid, which raises an
                                 // XPathException that is logged.
-                                XmlNode node = xmlDocument.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, "//ApplicationSettings//ApplicationSetting[@key= '{0}' ]", setting.Key));
+                                XmlNode node = xmlDocument.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, Constants.XPathApplicationSetting, setting.Key));
                                 if (node != null)
                                 {
                                     if (node.Attributes != null)
@@ -654,11 +654,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                                             // attribute. If it is missing, the indexer returns
                                             // null and this line throws NullReferenceException,
                                             // which is not caught.
-                                            node.Attributes["value"].Value = setting.Value.ToString();
+                                            node.Attributes[Constants.ApplicationSettingAttributeValue].Value = setting.Value.ToString();
                                         }
                                         else
                                         {
-                                            node.Attributes["value"].Value = string.Empty;
+                                            node.Attributes[Constants.ApplicationSettingAttributeValue].Value = string.Empty;
                                         }
                                     }
 
