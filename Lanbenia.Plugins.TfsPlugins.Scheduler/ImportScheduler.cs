@@ -31,12 +31,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
                     case 1: message = Resource.HourlyScheduleFlawImportMessage;
                         // Quartz cron fields are seconds, minutes, hours, day of month, month, day
                         // of week and year; this fires at minute 0 of every hour.
-                        scheduler = "0 0 0/1 1/1 * ? *";
+                        scheduler = Constants.ExpressionHourly;
                         AddJobDetailsAndSchedule(scheduler, settings);
                         break;
                     case 2: message = Resource.DailyScheduleFlawImportMessage;
                         // This fires once a day at 12:00.
-                        scheduler = "0 0 12 1/1 * ? *";
+                        scheduler = Constants.ExpressionDaily;
                         AddJobDetailsAndSchedule(scheduler, settings);
                         break;
                     case 3: message = Resource.WeeklyScheduleFlawImportMessage;
@@ -45,7 +45,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
                         AddJobDetailsAndSchedule(scheduler, settings);
                         break;
                     default: message = Resource.HourlyScheduleFlawImportMessage;
-                        scheduler = "0 0 0/1 1/1 * ? *";
+                        scheduler = Constants.ExpressionHourly;
                         AddJobDetailsAndSchedule(scheduler, settings);
                         break;
                 }
@@ -67,12 +67,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
             try
             {   
                 NameValueCollection properties = new NameValueCollection();
-                properties["quartz.scheduler.instanceName"] = ConfigurationManager.AppSettings["ServerScheduler"];
-                properties["quartz.scheduler.proxy"] = "true";
-                properties["quartz.scheduler.proxy.address"] = string.Format("tcp://{0}:{1}/{2}",
-                    ConfigurationManager.AppSettings["ScheduelProxyServer"],
-                    ConfigurationManager.AppSettings["ScheduleProxyPort"],
-                    ConfigurationManager.AppSettings["ScheduleServiceName"]);
+                properties[Constants.SchedulerPropertyInstanceName] = ConfigurationManager.AppSettings[Constants.SchedulerInstanceName];
+                properties[Constants.SchedulerPropertyProxy] = "true";
+                properties[Constants.SchedulerPropertyProxyAddress] = string.Format(Constants.SchedulerProxyAddressFormat,
+                    ConfigurationManager.AppSettings[Constants.SchedulerProxyServer],
+                    ConfigurationManager.AppSettings[Constants.SchedulerProxyPort],
+                    ConfigurationManager.AppSettings[Constants.SchedulerServiceName]);
 
                 var schedulerFactory = new StdSchedulerFactory(properties);
                 return schedulerFactory.GetScheduler().GetAwaiter().GetResult();
@@ -110,24 +110,24 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
                 //set settings from job dataMap
                 settings = new Dictionary<string, object>
                 {
-                    { "SettingsAvailable", dataMap.GetString("SettingsAvailable") },
-                    { "ServerUrl", dataMap.GetString("ServerUrl") },
-                    { "DefaultProjectCollection", dataMap.GetString("DefaultProjectCollection") },
-                    { "ApiCredentialType", dataMap.GetString("ApiCredentialType") },
-                    { "PlatformUsername", dataMap.GetString("PlatformUsername") },
-                    { "PlatformPassword", dataMap.GetString("PlatformPassword") },
-                    { "ThresholdNumber", dataMap.GetString("ThresholdNumber") },
-                    { "DefaultProject", dataMap.GetString("DefaultProject") },
-                    { "TfsUserName", dataMap.GetString("TfsUserName") },
-                    { "TfsPassword", dataMap.GetString("TfsPassword") },
-                    { "AllFlaws", dataMap.GetString("AllFlaws") },
-                    { "AllFlawsEffectingPolicy", dataMap.GetString("AllFlawsEffectingPolicy") },
-                    { "AllUnmitigatedFlaws", dataMap.GetString("AllUnmitigatedFlaws") },
-                    { "AllUnmitigatedFlawsEffectingPolicy", dataMap.GetString("AllUnmitigatedFlawsEffectingPolicy") },
-                    { "UserSpecifiedLabels", dataMap.GetString("UserSpecifiedLabels") },
-                    { "AllFlawImport", dataMap.GetString("AllFlawImport") },
-                    { "SchedulerTimeSpan", dataMap.GetString("SchedulerTimeSpan") },
-                    { "IsFlawImportScheduled", dataMap.GetString("IsFlawImportScheduled") }
+                    { Constants.AppSettingAvailable, dataMap.GetString(Constants.AppSettingAvailable) },
+                    { Constants.AppSettingsServerUrl, dataMap.GetString(Constants.AppSettingsServerUrl) },
+                    { Constants.AppSettingsTeamFoundationProjectCollectionKey, dataMap.GetString(Constants.AppSettingsTeamFoundationProjectCollectionKey) },
+                    { Constants.AppSettingsApiCredentialType, dataMap.GetString(Constants.AppSettingsApiCredentialType) },
+                    { Constants.AppSettingsPlatformUserNameKey, dataMap.GetString(Constants.AppSettingsPlatformUserNameKey) },
+                    { Constants.AppSettingsPlatformPasswordKey, dataMap.GetString(Constants.AppSettingsPlatformPasswordKey) },
+                    { Constants.AppSettingsThresholdNumberKey, dataMap.GetString(Constants.AppSettingsThresholdNumberKey) },
+                    { Constants.AppSettingsTeamFoundationProjectKey, dataMap.GetString(Constants.AppSettingsTeamFoundationProjectKey) },
+                    { Constants.AppSettingsTeamFoundationUserNameKey, dataMap.GetString(Constants.AppSettingsTeamFoundationUserNameKey) },
+                    { Constants.AppSettingsTeamFoundationPasswordKey, dataMap.GetString(Constants.AppSettingsTeamFoundationPasswordKey) },
+                    { Constants.AppSettingsAllFlawsKey, dataMap.GetString(Constants.AppSettingsAllFlawsKey) },
+                    { Constants.AppSettingsFlawsEffectingPolicyKey, dataMap.GetString(Constants.AppSettingsFlawsEffectingPolicyKey) },
+                    { Constants.AppSettingsAllUnmitigatedFlawsKey, dataMap.GetString(Constants.AppSettingsAllUnmitigatedFlawsKey) },
+                    { Constants.AppSettingsAllUnmitigatedFlawsEffectingPolicyKey, dataMap.GetString(Constants.AppSettingsAllUnmitigatedFlawsEffectingPolicyKey) },
+                    { Constants.AppSettingsUserSpecifiedLabels, dataMap.GetString(Constants.AppSettingsUserSpecifiedLabels) },
+                    { Constants.AppSettingsAllFlawImport, dataMap.GetString(Constants.AppSettingsAllFlawImport) },
+                    { Constants.AppSettingsSchedulerTimeSpan, dataMap.GetString(Constants.AppSettingsSchedulerTimeSpan) },
+                    { Constants.AppSettingsImportScheduled, dataMap.GetString(Constants.AppSettingsImportScheduled) }
                 };
             }
 
