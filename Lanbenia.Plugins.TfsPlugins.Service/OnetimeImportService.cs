@@ -59,13 +59,13 @@ namespace Lanbenia.Plugins.TfsPlugins.Service
                 {
                     // Throws KeyNotFoundException if the key is absent, and that exception is not
                     // caught below.
-                    appSettingsAvailableParseSuccess = bool.TryParse(settings["SettingsAvailable"].ToString(), out this.appSettingsAvailable);
+                    appSettingsAvailableParseSuccess = bool.TryParse(settings[Constants.AppSettingAvailable].ToString(), out this.appSettingsAvailable);
 
                     if (appSettingsAvailableParseSuccess && this.appSettingsAvailable)
                     {
-                        isFlawImportScheduledParseSuccess = bool.TryParse(settings["IsFlawImportScheduled"].ToString(), out this.isFlawImportScheduled);
+                        isFlawImportScheduledParseSuccess = bool.TryParse(settings[Constants.AppSettingsImportScheduled].ToString(), out this.isFlawImportScheduled);
 
-                        bool schedulerTimeSpanOptionParseSuccess = int.TryParse(settings["SchedulerTimeSpan"].ToString(), out schedulerTimeSpanOption);
+                        bool schedulerTimeSpanOptionParseSuccess = int.TryParse(settings[Constants.AppSettingsSchedulerTimeSpan].ToString(), out schedulerTimeSpanOption);
 
                         // An unparsable schedule flag falls back to an immediate import rather
                         // than failing.
