@@ -222,26 +222,26 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
             // Booleans and numbers are written in invariant form so that bool.Parse and int.Parse
             // can read them back.
             Dictionary<string, object> userInput = new Dictionary<string, object>();
-            userInput.Add("SettingsAvailable", bool.TrueString);
-            userInput.Add("ServerUrl", serverUrlResponse);
-            userInput.Add("DefaultProjectCollection", projectCollectionCustomFieldResponse);
-            userInput.Add("ApiCredentialType", apiCredentialType);
+            userInput.Add(Constants.AppSettingAvailable, bool.TrueString);
+            userInput.Add(Constants.AppSettingsServerUrl, serverUrlResponse);
+            userInput.Add(Constants.AppSettingsTeamFoundationProjectCollectionKey, projectCollectionCustomFieldResponse);
+            userInput.Add(Constants.AppSettingsApiCredentialType, apiCredentialType);
             // The secure strings are converted to plain strings here, because the settings
             // dictionary holds only plain values.
-            userInput.Add("PlatformUsername", Encryption.SecureStringToString(platformUserNameResponse));
-            userInput.Add("PlatformPassword", Encryption.SecureStringToString(platformPasswordResponse));
-            userInput.Add("ThresholdNumber", thresholdNumberResponse);
-            userInput.Add("DefaultProject", projectCustomFieldResponse);
-            userInput.Add("TfsUserName", Encryption.SecureStringToString(teamFoundationServerUserNameResponse));
-            userInput.Add("TfsPassword", Encryption.SecureStringToString(teamFoundationServerPasswordResponse));
-            userInput.Add("AllFlaws", isAllFlawsImport.ToString(CultureInfo.InvariantCulture));
-            userInput.Add("AllFlawsEffectingPolicy", isFlawsEffectingPolicyImport.ToString(CultureInfo.InvariantCulture));
-            userInput.Add("AllUnmitigatedFlaws", isAllUnmitigatedFlawsImport.ToString(CultureInfo.InvariantCulture));
-            userInput.Add("AllUnmitigatedFlawsEffectingPolicy", isAllUnmitigatedFlawsEffectingPolicyImport.ToString(CultureInfo.InvariantCulture));
-            userInput.Add("UserSpecifiedLabels", labelResponses);
-            userInput.Add("AllFlawImport", isAllFlawImportEnabled.ToString(CultureInfo.InvariantCulture));
-            userInput.Add("SchedulerTimeSpan", scheduleTimeOption.ToString(CultureInfo.InvariantCulture));
-            userInput.Add("IsFlawImportScheduled", isFlawImportScheduled.ToString(CultureInfo.InvariantCulture));
+            userInput.Add(Constants.AppSettingsPlatformUserNameKey, Encryption.SecureStringToString(platformUserNameResponse));
+            userInput.Add(Constants.AppSettingsPlatformPasswordKey, Encryption.SecureStringToString(platformPasswordResponse));
+            userInput.Add(Constants.AppSettingsThresholdNumberKey, thresholdNumberResponse);
+            userInput.Add(Constants.AppSettingsTeamFoundationProjectKey, projectCustomFieldResponse);
+            userInput.Add(Constants.AppSettingsTeamFoundationUserNameKey, Encryption.SecureStringToString(teamFoundationServerUserNameResponse));
+            userInput.Add(Constants.AppSettingsTeamFoundationPasswordKey, Encryption.SecureStringToString(teamFoundationServerPasswordResponse));
+            userInput.Add(Constants.AppSettingsAllFlawsKey, isAllFlawsImport.ToString(CultureInfo.InvariantCulture));
+            userInput.Add(Constants.AppSettingsFlawsEffectingPolicyKey, isFlawsEffectingPolicyImport.ToString(CultureInfo.InvariantCulture));
+            userInput.Add(Constants.AppSettingsAllUnmitigatedFlawsKey, isAllUnmitigatedFlawsImport.ToString(CultureInfo.InvariantCulture));
+            userInput.Add(Constants.AppSettingsAllUnmitigatedFlawsEffectingPolicyKey, isAllUnmitigatedFlawsEffectingPolicyImport.ToString(CultureInfo.InvariantCulture));
+            userInput.Add(Constants.AppSettingsUserSpecifiedLabels, labelResponses);
+            userInput.Add(Constants.AppSettingsAllFlawImport, isAllFlawImportEnabled.ToString(CultureInfo.InvariantCulture));
+            userInput.Add(Constants.AppSettingsSchedulerTimeSpan, scheduleTimeOption.ToString(CultureInfo.InvariantCulture));
+            userInput.Add(Constants.AppSettingsImportScheduled, isFlawImportScheduled.ToString(CultureInfo.InvariantCulture));
 
             // The new-settings import reads this static dictionary, so SaveSettings must run
             // before InitiateFlawImport(isNewSettings: true).
@@ -514,8 +514,8 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                     Console.WriteLine(string.Empty);
                     int option = 0;
                     Console.Write(Resource.ScheduleflawImportConfirmMessage);
-                    string response = ReadLine(tfs.ImportSettings["DefaultScheduleImport"].ToString(), false, isSettingsAvailable);
-                    this.validationResults = tfs.Validate("DefaultScheduleImport", response);
+                    string response = ReadLine(tfs.ImportSettings[Constants.DefaultScheduleImport].ToString(), false, isSettingsAvailable);
+                    this.validationResults = tfs.Validate(Constants.DefaultScheduleImport, response);
                     if (this.validationResults.Value)
                     {
                         // An empty answer counts as yes. Any other answer that passes validation
@@ -537,7 +537,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                             string stringOptionResponse = string.Empty;
 
                             Console.ForegroundColor = ConsoleColor.White;
-                            stringOptionResponse = ReadLine(tfs.ImportSettings["DefaultScheduleImportOption"].ToString(), false, isSettingsAvailable);
+                            stringOptionResponse = ReadLine(tfs.ImportSettings[Constants.DefaultScheduleImportOption].ToString(), false, isSettingsAvailable);
                             Console.ResetColor();
 
                             bool results = false;
@@ -602,7 +602,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
 
                         string stringOptionResponse = string.Empty;
 
-                        stringOptionResponse = ReadLine(tfs.ImportSettings["DefaultSaveOption"].ToString(), false, isSettingsAvailable);
+                        stringOptionResponse = ReadLine(tfs.ImportSettings[Constants.DefaultSaveOption].ToString(), false, isSettingsAvailable);
                         bool results = false;
 
                         // An empty answer selects option 1, which saves and continues.
@@ -696,7 +696,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
             // ConnectionAttempts must hold an integer in invariant-culture form. It is parsed
             // before the null check below, so a missing or non-numeric value throws here and is
             // reported by the catch in Main.
-            defaultConnectionAttempts = int.Parse(tfs.ImportSettings["ConnectionAttempts"].ToString(), CultureInfo.InvariantCulture);
+            defaultConnectionAttempts = int.Parse(tfs.ImportSettings[Constants.AppSettingsConnectionAttempts].ToString(), CultureInfo.InvariantCulture);
 
             FlawSynchronizer.PrintApplicationInformation();
 
@@ -705,7 +705,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                 // A SettingsAvailable value that does not parse as a boolean leaves
                 // isSettingsAvailable false and takes the same path as "no saved settings": prompt
                 // for everything, then import.
-                bool status = bool.TryParse(tfs.ImportSettings["SettingsAvailable"].ToString(), out isSettingsAvailable);
+                bool status = bool.TryParse(tfs.ImportSettings[Constants.AppSettingAvailable].ToString(), out isSettingsAvailable);
                 if (status)
                 {
                     if (isSettingsAvailable)
@@ -732,57 +732,57 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
         private static void ShowAvailableSettings()
         {
             Console.Write(Resource.ShowAvailableTeamFoundationUrl);
-            FormatUserSavedImportSettings("ServerUrl", tfs.ImportSettings["ServerUrl"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsServerUrl, tfs.ImportSettings[Constants.AppSettingsServerUrl].ToString());
 
             Console.Write(Resource.ShowAvailableTeamFoundationUserName);
-            FormatUserSavedImportSettings("TfsUserName", tfs.ImportSettings["TfsUserName"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsTeamFoundationUserNameKey, tfs.ImportSettings[Constants.AppSettingsTeamFoundationUserNameKey].ToString());
 
             Console.Write(Resource.ShowAvailableTeamFoundationPassword);
             // Passwords are always shown as a fixed twelve asterisks, so the display does not
             // reveal the stored length.
-            FormatUserSavedImportSettings("TfsPassword", "************");
+            FormatUserSavedImportSettings(Constants.AppSettingsTeamFoundationPasswordKey, Constants.PasswordPlaceholderValue);
 
             Console.Write(Resource.ShowAvailableProjectCollection);
-            FormatUserSavedImportSettings("DefaultProjectCollection", tfs.ImportSettings["DefaultProjectCollection"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsTeamFoundationProjectCollectionKey, tfs.ImportSettings[Constants.AppSettingsTeamFoundationProjectCollectionKey].ToString());
 
             Console.Write(Resource.ShowAvailableProject);
-            FormatUserSavedImportSettings("DefaultProject", tfs.ImportSettings["DefaultProject"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsTeamFoundationProjectKey, tfs.ImportSettings[Constants.AppSettingsTeamFoundationProjectKey].ToString());
 
-            bool isApiCredentialTypeBase64 = tfs.ImportSettings["ApiCredentialType"].ToString().Equals("2");
+            bool isApiCredentialTypeBase64 = tfs.ImportSettings[Constants.AppSettingsApiCredentialType].ToString().Equals(Constants.CredentialTypeIsIdKey);
             if (isApiCredentialTypeBase64)
             {
                 Console.Write(Resource.ShowAvailablePlatformId);
-                FormatUserSavedImportSettings("PlatformUsername", tfs.ImportSettings["PlatformUsername"].ToString());
+                FormatUserSavedImportSettings(Constants.AppSettingsPlatformUserNameKey, tfs.ImportSettings[Constants.AppSettingsPlatformUserNameKey].ToString());
                 Console.Write(Resource.ShowAvailablePlatformKey);
-                FormatUserSavedImportSettings("PlatformPassword", "************");
+                FormatUserSavedImportSettings(Constants.AppSettingsPlatformPasswordKey, Constants.PasswordPlaceholderValue);
             }
             else
             {
                 Console.Write(Resource.ShowAvailablePlatformUserName);
-                FormatUserSavedImportSettings("PlatformUsername", tfs.ImportSettings["PlatformUsername"].ToString());
+                FormatUserSavedImportSettings(Constants.AppSettingsPlatformUserNameKey, tfs.ImportSettings[Constants.AppSettingsPlatformUserNameKey].ToString());
                 Console.Write(Resource.ShowAvailablePlatformPassword);
-                FormatUserSavedImportSettings("PlatformPassword", "************");
+                FormatUserSavedImportSettings(Constants.AppSettingsPlatformPasswordKey, Constants.PasswordPlaceholderValue);
             }
 
             Console.Write(Resource.ShowAvailableAllFlawImportEnabled);
-            FormatUserSavedImportSettings("AllFlawImport", tfs.ImportSettings["AllFlawImport"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsAllFlawImport, tfs.ImportSettings[Constants.AppSettingsAllFlawImport].ToString());
 
             Console.Write(Resource.ShowAvailableImportThreshold);
-            FormatUserSavedImportSettings("ThresholdNumber", tfs.ImportSettings["ThresholdNumber"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsThresholdNumberKey, tfs.ImportSettings[Constants.AppSettingsThresholdNumberKey].ToString());
 
             Console.Write(Resource.ShowAvailableLabels);
-            FormatUserSavedImportSettings("UserSpecifiedLabels", tfs.ImportSettings["UserSpecifiedLabels"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsUserSpecifiedLabels, tfs.ImportSettings[Constants.AppSettingsUserSpecifiedLabels].ToString());
 
             Console.Write(Resource.ShowAvailableFlawImportOption);
             // This key has no stored value of its own. The matching branch reads the four
             // flaw-option flags from storage instead.
-            FormatUserSavedImportSettings("FlawImportSetting", string.Empty);
+            FormatUserSavedImportSettings(Constants.AppSettingFlawImportSetting, string.Empty);
 
             Console.Write(Resource.ShowSchedulerEnabled);
-            FormatUserSavedImportSettings("IsFlawImportScheduled", tfs.ImportSettings["IsFlawImportScheduled"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsImportScheduled, tfs.ImportSettings[Constants.AppSettingsImportScheduled].ToString());
 
             Console.Write(Resource.ShowScheduleOptionSelected);
-            FormatUserSavedImportSettings("SchedulerTimeSpan", tfs.ImportSettings["SchedulerTimeSpan"].ToString());
+            FormatUserSavedImportSettings(Constants.AppSettingsSchedulerTimeSpan, tfs.ImportSettings[Constants.AppSettingsSchedulerTimeSpan].ToString());
         }
 
         /// <summary>
@@ -797,10 +797,10 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
             bool isScheduled;
             switch (key)
             {
-                case "ThresholdNumber":
+                case Constants.AppSettingsThresholdNumberKey:
                     // bool.Parse throws unless the stored value is "True" or "False", ignoring
                     // case and surrounding white space.
-                    allFlawImport = bool.Parse(tfs.ImportSettings["AllFlawImport"].ToString());
+                    allFlawImport = bool.Parse(tfs.ImportSettings[Constants.AppSettingsAllFlawImport].ToString());
                     // When all flaws are imported the threshold does not apply, so "not
                     // applicable" is shown in its place.
                     if (allFlawImport)
@@ -817,13 +817,13 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                     }
 
                     break;
-                case "FlawImportSetting":
+                case Constants.AppSettingFlawImportSetting:
                     // This display step also loads the four static flaw-option flags from storage.
                     // It therefore sets the flags that the existing-settings import runs with.
-                    isAllFlawsImport = bool.Parse(tfs.ImportSettings["AllFlaws"].ToString());
-                    isFlawsEffectingPolicyImport = bool.Parse(tfs.ImportSettings["AllFlawsEffectingPolicy"].ToString());
-                    isAllUnmitigatedFlawsImport = bool.Parse(tfs.ImportSettings["AllUnmitigatedFlaws"].ToString());
-                    isAllUnmitigatedFlawsEffectingPolicyImport = bool.Parse(tfs.ImportSettings["AllUnmitigatedFlawsEffectingPolicy"].ToString());
+                    isAllFlawsImport = bool.Parse(tfs.ImportSettings[Constants.AppSettingsAllFlawsKey].ToString());
+                    isFlawsEffectingPolicyImport = bool.Parse(tfs.ImportSettings[Constants.AppSettingsFlawsEffectingPolicyKey].ToString());
+                    isAllUnmitigatedFlawsImport = bool.Parse(tfs.ImportSettings[Constants.AppSettingsAllUnmitigatedFlawsKey].ToString());
+                    isAllUnmitigatedFlawsEffectingPolicyImport = bool.Parse(tfs.ImportSettings[Constants.AppSettingsAllUnmitigatedFlawsEffectingPolicyKey].ToString());
 
                     if (isAllFlawsImport)
                     {
@@ -854,11 +854,11 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                     }
 
                     break;
-                case "SchedulerTimeSpan":
+                case Constants.AppSettingsSchedulerTimeSpan:
                     // SchedulerTimeSpan must be an integer, even when scheduling is off, because
                     // it is parsed before the scheduled check.
                     option = int.Parse(value, CultureInfo.InvariantCulture);
-                    isScheduled = bool.Parse(tfs.ImportSettings["IsFlawImportScheduled"].ToString());
+                    isScheduled = bool.Parse(tfs.ImportSettings[Constants.AppSettingsImportScheduled].ToString());
                     if (isScheduled)
                     {
                         switch (option)
@@ -894,7 +894,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                     }
 
                     break;
-                case "UserSpecifiedLabels":
+                case Constants.AppSettingsUserSpecifiedLabels:
                     if (!string.IsNullOrEmpty(value))
                     {
                         Console.ForegroundColor = ConsoleColor.Green;
@@ -1067,10 +1067,10 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                         if (isNewSettings)
                         {
                             Console.Write(Resource.SpecifyTeamFoundationUrlMessage);
-                            serverUrlResponse = ReadLine(tfs.ImportSettings["ServerUrl"].ToString(), false, isSettingsAvailable);
+                            serverUrlResponse = ReadLine(tfs.ImportSettings[Constants.AppSettingsServerUrl].ToString(), false, isSettingsAvailable);
 
                             Console.Write(Resource.SpecifyTeamFoundationUserName);
-                            string userName = ReadLine(tfs.ImportSettings["TfsUserName"].ToString(), false, isSettingsAvailable);
+                            string userName = ReadLine(tfs.ImportSettings[Constants.AppSettingsTeamFoundationUserNameKey].ToString(), false, isSettingsAvailable);
                             teamFoundationServerUserNameResponse = new SecureString();
                             char[] tfsuserNameResponse = userName.ToCharArray();
                             foreach (char characterNumber in tfsuserNameResponse)
@@ -1087,7 +1087,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                         // saved settings exist.
                         if (isSettingsAvailable)
                         {
-                            password = tfs.ImportSettings["TfsPassword"].ToString();
+                            password = tfs.ImportSettings[Constants.AppSettingsTeamFoundationPasswordKey].ToString();
                         }
 
                         teamFoundationServerPasswordResponse = new SecureString();
@@ -1102,18 +1102,18 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                         // than the password just typed.
                         if (isNewSettings)
                         {
-                            importSettings.Add("TfsUserName", Encryption.SecureStringToString(teamFoundationServerUserNameResponse));
-                            importSettings.Add("TfsPassword", Encryption.SecureStringToString(teamFoundationServerPasswordResponse));
-                            importSettings.Add("ServerUrl", serverUrlResponse);
+                            importSettings.Add(Constants.AppSettingsTeamFoundationUserNameKey, Encryption.SecureStringToString(teamFoundationServerUserNameResponse));
+                            importSettings.Add(Constants.AppSettingsTeamFoundationPasswordKey, Encryption.SecureStringToString(teamFoundationServerPasswordResponse));
+                            importSettings.Add(Constants.AppSettingsServerUrl, serverUrlResponse);
                         }
                         else
                         {
-                            importSettings.Add("TfsUserName", tfs.ImportSettings["TfsUserName"].ToString());
-                            importSettings.Add("TfsPassword", tfs.ImportSettings["TfsPassword"].ToString());
-                            importSettings.Add("ServerUrl", tfs.ImportSettings["ServerUrl"].ToString());
+                            importSettings.Add(Constants.AppSettingsTeamFoundationUserNameKey, tfs.ImportSettings[Constants.AppSettingsTeamFoundationUserNameKey].ToString());
+                            importSettings.Add(Constants.AppSettingsTeamFoundationPasswordKey, tfs.ImportSettings[Constants.AppSettingsTeamFoundationPasswordKey].ToString());
+                            importSettings.Add(Constants.AppSettingsServerUrl, tfs.ImportSettings[Constants.AppSettingsServerUrl].ToString());
                         }
 
-                        this.validationResults = tfs.Validate("TeamFoundationConnection", importSettings);
+                        this.validationResults = tfs.Validate(Constants.AppSettingTeamFoundationServerConnection, importSettings);
                         if (!this.validationResults.Value)
                         {
                             // Each failed validation spends one attempt. For example, with
@@ -1183,25 +1183,25 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                 if (!isApplicationExitRequested)
                 {
                     Console.Write(string.Format(CultureInfo.InvariantCulture, Resource.SpecifyDefaultCollectionCustomFieldMessage));
-                    projectCollectionCustomFieldResponse = ReadLine(tfs.ImportSettings["DefaultProjectCollection"].ToString(), false, isSettingsAvailable);
+                    projectCollectionCustomFieldResponse = ReadLine(tfs.ImportSettings[Constants.AppSettingsTeamFoundationProjectCollectionKey].ToString(), false, isSettingsAvailable);
 
                     // The key may already be present from an earlier pass of this recursive
                     // method, so it is overwritten instead of added.
-                    if (importSettings.ContainsKey("DefaultProjectCollection"))
+                    if (importSettings.ContainsKey(Constants.AppSettingsTeamFoundationProjectCollectionKey))
                     {
-                        importSettings["DefaultProjectCollection"] = projectCollectionCustomFieldResponse;
+                        importSettings[Constants.AppSettingsTeamFoundationProjectCollectionKey] = projectCollectionCustomFieldResponse;
                     }
                     else
                     {
-                        importSettings.Add("DefaultProjectCollection", projectCollectionCustomFieldResponse);
+                        importSettings.Add(Constants.AppSettingsTeamFoundationProjectCollectionKey, projectCollectionCustomFieldResponse);
                     }
 
-                    this.validationResults = tfs.Validate("DefaultProjectCollection", importSettings);
+                    this.validationResults = tfs.Validate(Constants.AppSettingProjectCollection, importSettings);
                     if (!this.validationResults.Value)
                     {
                         // Dropping the project after a collection failure makes the next pass add
                         // it afresh.
-                        importSettings.Remove("DefaultProject");
+                        importSettings.Remove(Constants.AppSettingsTeamFoundationProjectKey);
 
                         Console.WriteLine(string.Empty);
                         Console.ForegroundColor = ConsoleColor.Red;
@@ -1218,23 +1218,23 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                             if (!isApplicationExitRequested)
                             {
                                 Console.Write(string.Format(CultureInfo.InvariantCulture, Resource.SpecifyDefaultProjectCustomFieldMessage));
-                                projectCustomFieldResponse = ReadLine(tfs.ImportSettings["DefaultProject"].ToString(), false, isSettingsAvailable);
+                                projectCustomFieldResponse = ReadLine(tfs.ImportSettings[Constants.AppSettingsTeamFoundationProjectKey].ToString(), false, isSettingsAvailable);
 
-                                if (importSettings.ContainsKey("DefaultProject"))
+                                if (importSettings.ContainsKey(Constants.AppSettingsTeamFoundationProjectKey))
                                 {
-                                    importSettings["DefaultProject"] = projectCustomFieldResponse;
+                                    importSettings[Constants.AppSettingsTeamFoundationProjectKey] = projectCustomFieldResponse;
                                 }
                                 else
                                 {
-                                    importSettings.Add("DefaultProject", projectCustomFieldResponse);
+                                    importSettings.Add(Constants.AppSettingsTeamFoundationProjectKey, projectCustomFieldResponse);
                                 }
 
-                                this.validationResults = tfs.Validate("DefaultProject", importSettings);
+                                this.validationResults = tfs.Validate(Constants.AppSettingProject, importSettings);
                                 if (!this.validationResults.Value)
                                 {
                                     // A project failure also goes back to the collection prompt,
                                     // because the retry re-enters this method from the top.
-                                    importSettings.Remove("DefaultProject");
+                                    importSettings.Remove(Constants.AppSettingsTeamFoundationProjectKey);
 
                                     Console.WriteLine(string.Empty);
                                     Console.ForegroundColor = ConsoleColor.Red;
@@ -1279,11 +1279,11 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, Resource.DisplayFormat, 2, Resource.CredentialTypeOptionTwo));
                         Console.WriteLine(string.Empty);
                         Console.Write(Resource.SpecifyApiCredentialType);
-                        string credentialType = ReadLine(tfs.ImportSettings["ApiCredentialType"].ToString(), false, isSettingsAvailable);
+                        string credentialType = ReadLine(tfs.ImportSettings[Constants.AppSettingsApiCredentialType].ToString(), false, isSettingsAvailable);
 
                         // Only "1" and "2" are accepted. "2" selects the ID and key wording here
                         // and in ShowAvailableSettings.
-                        if (credentialType.Equals("2") || credentialType.Equals("1"))
+                        if (credentialType.Equals(Constants.CredentialTypeIsIdKey) || credentialType.Equals(Constants.CredentialTypeIsUsernamePassword))
                         {
                             apiCredentialType = credentialType.ToLowerInvariant();
                         }
@@ -1303,7 +1303,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
 
                         if (isNewSettings)
                         {
-                            if (apiCredentialType.Equals("2"))
+                            if (apiCredentialType.Equals(Constants.CredentialTypeIsIdKey))
                             {
                                 Console.Write(Resource.SpecifyPlatformId);
                             }
@@ -1312,7 +1312,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                                 Console.Write(Resource.SpecifyPlatformUserName);
                             }
 
-                            char[] userName = ReadLine(tfs.ImportSettings["PlatformUsername"].ToString(), false, isSettingsAvailable).ToCharArray();
+                            char[] userName = ReadLine(tfs.ImportSettings[Constants.AppSettingsPlatformUserNameKey].ToString(), false, isSettingsAvailable).ToCharArray();
                             platformUserNameResponse = new SecureString();
                             foreach (char characterNumber in userName)
                             {
@@ -1321,7 +1321,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                             }
                         }
 
-                        if (apiCredentialType.Equals("2"))
+                        if (apiCredentialType.Equals(Constants.CredentialTypeIsIdKey))
                         {
                             Console.Write(Resource.SpecifyPlatformKey);
                         }
@@ -1334,7 +1334,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
 
                         if (isSettingsAvailable)
                         {
-                            password = tfs.ImportSettings["PlatformPassword"].ToString();
+                            password = tfs.ImportSettings[Constants.AppSettingsPlatformPasswordKey].ToString();
                         }
 
                         char[] passwordResponse = ReadLine(password, true, isSettingsAvailable).ToCharArray();
@@ -1352,22 +1352,22 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                         {
                             importSettings = new Dictionary<string, string>
                             {
-                                { "PlatformUsername", Encryption.SecureStringToString(platformUserNameResponse) },
-                                { "ApiCredentialType", apiCredentialType.ToString().ToLowerInvariant() },
-                                { "PlatformPassword", Encryption.SecureStringToString(platformPasswordResponse) }
+                                { Constants.AppSettingsPlatformUserNameKey, Encryption.SecureStringToString(platformUserNameResponse) },
+                                { Constants.AppSettingsApiCredentialType, apiCredentialType.ToString().ToLowerInvariant() },
+                                { Constants.AppSettingsPlatformPasswordKey, Encryption.SecureStringToString(platformPasswordResponse) }
                             };
                         }
                         else
                         {
                             importSettings = new Dictionary<string, string>
                             {
-                                { "PlatformUsername", tfs.ImportSettings["PlatformUsername"].ToString() },
-                                { "ApiCredentialType", tfs.ImportSettings["ApiCredentialType"].ToString().ToLowerInvariant() },
-                                { "PlatformPassword", tfs.ImportSettings["PlatformPassword"].ToString() }
+                                { Constants.AppSettingsPlatformUserNameKey, tfs.ImportSettings[Constants.AppSettingsPlatformUserNameKey].ToString() },
+                                { Constants.AppSettingsApiCredentialType, tfs.ImportSettings[Constants.AppSettingsApiCredentialType].ToString().ToLowerInvariant() },
+                                { Constants.AppSettingsPlatformPasswordKey, tfs.ImportSettings[Constants.AppSettingsPlatformPasswordKey].ToString() }
                             };
                         }
 
-                        this.validationResults = tfs.Validate("PlatformConnection", importSettings);
+                        this.validationResults = tfs.Validate(Constants.AppSettingPlatformConnection, importSettings);
                         if (!this.validationResults.Value)
                         {
                             // Each failed validation spends one attempt. When the counter reaches
@@ -1430,8 +1430,8 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                 if (!isApplicationExitRequested)
                 {
                     Console.Write(Resource.ImportFromAllFlawsMessage);
-                    allFlawImportResponse = ReadLine(tfs.ImportSettings["DefaultAllFlawImport"].ToString(), false, isSettingsAvailable);
-                    this.validationResults = tfs.Validate("DefaultAllFlawImport", allFlawImportResponse);
+                    allFlawImportResponse = ReadLine(tfs.ImportSettings[Constants.DefaultAllFlawImport].ToString(), false, isSettingsAvailable);
+                    this.validationResults = tfs.Validate(Constants.DefaultAllFlawImport, allFlawImportResponse);
                     if (this.validationResults.Value)
                     {
                         // Any validated answer other than yes means a threshold is used, and a
@@ -1442,16 +1442,16 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
 
                             Console.WriteLine(string.Empty);
                             Console.Write(Resource.SpecifyThresholdNumberMessage);
-                            thresholdNumberResponse = ReadLine(tfs.ImportSettings["DefaultThreshold"].ToString(), false, isSettingsAvailable);
+                            thresholdNumberResponse = ReadLine(tfs.ImportSettings[Constants.DefaultThreshold].ToString(), false, isSettingsAvailable);
 
                             // An empty threshold falls back to the DefaultThreshold application
                             // setting before validation.
                             if (string.IsNullOrEmpty(thresholdNumberResponse))
                             {
-                                thresholdNumberResponse = ConfigurationManager.AppSettings["DefaultThreshold"];
+                                thresholdNumberResponse = ConfigurationManager.AppSettings[Constants.DefaultThreshold];
                             }
 
-                            this.validationResults = tfs.Validate("Threshold", thresholdNumberResponse);
+                            this.validationResults = tfs.Validate(Constants.AppSettingThresholdNumber, thresholdNumberResponse);
 
                             if (!this.validationResults.Value)
                             {
@@ -1510,7 +1510,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
 
                             string option = string.Empty;
 
-                            option = ReadLine(tfs.ImportSettings["DefaultImportSettingsOption"].ToString(), false, isSettingsAvailable);
+                            option = ReadLine(tfs.ImportSettings[Constants.DefaultImportSettingsOption].ToString(), false, isSettingsAvailable);
                             bool status = int.TryParse(option, out flawOption);
                             if (status)
                             {
