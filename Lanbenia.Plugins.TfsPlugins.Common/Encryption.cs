@@ -153,8 +153,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
                 {
                     if (doc != null && keyName != null)
                     {
-                        XmlDocument xmlDoc = new XmlDocument();
-                        xmlDoc = (XmlDocument)doc.CreateNavigator().UnderlyingObject;
+                        XmlDocument xmlDoc = (XmlDocument)doc.CreateNavigator().UnderlyingObject;
                         EncryptedXml exmlDoc = new EncryptedXml(xmlDoc);
                         exmlDoc.AddKeyNameMapping(keyName, key);
                         exmlDoc.DecryptDocument();

@@ -289,14 +289,12 @@ namespace Lanbenia.Plugins.TfsPlugins.Common
 
         private static string RetrieveDataFilePath()
         {
-            string AppDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.DefaultDataFolderName, Constants.ReportFolderName));
-            return AppDataFilePath;
+            return System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.DefaultDataFolderName, Constants.ReportFolderName));
         }
 
         private static string RetrieveAttachmentFilePath()
         {
-            string attachmentDataFilePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.DefaultDataFolderName, Constants.AttachmentFolderName));
-            return attachmentDataFilePath;
+            return System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.DefaultFolderName, Constants.ImportToolFolderName, Constants.DefaultDataFolderName, Constants.AttachmentFolderName));
         }
 
         private static void DeleteFile(string fileName, string fileType)
