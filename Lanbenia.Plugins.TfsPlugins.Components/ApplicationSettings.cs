@@ -30,15 +30,15 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             }
             catch (SettingsPropertyNotFoundException settingsPropertyNotFound)
             {
-                Logger.Error((settingsPropertyNotFound.Message));
+                Logger.Error(settingsPropertyNotFound.Message);
             }
             catch (SettingsPropertyIsReadOnlyException propertyIsReadOnlyException)
             {
-                Logger.Error((propertyIsReadOnlyException.Message));
+                Logger.Error(propertyIsReadOnlyException.Message);
             }
             catch (SettingsPropertyWrongTypeException wrongTypeException)
             {
-                Logger.Error((wrongTypeException.Message));
+                Logger.Error(wrongTypeException.Message);
             }
 
             // Exceptions other than the three caught settings types are not caught here and reach
@@ -56,10 +56,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             // A null or empty key returns an empty string without reading the XML store.
             if (!string.IsNullOrEmpty(key))
             {
-                // The store is read again on every call, and the result must really be a
-                // Dictionary for the cast to succeed; an absent key or a null value returns empty.
+                // The store is read again on every call; an absent key or a null value returns
+                // empty.
                 object value;
-                if (((Dictionary<string, object>) XmlManager.RetrieveSettings()).TryGetValue(key, out value) && value != null)
+                if (XmlManager.RetrieveSettings().TryGetValue(key, out value) && value != null)
                 {
                     retVal = value.ToString();
                 }
@@ -73,9 +73,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         /// </summary>
         public static IDictionary<string, object> RetrieveApplicationSettings()
         {
-            // Throws InvalidCastException if the store returns any other IDictionary
-            // implementation.
-            return (Dictionary<string, object>) XmlManager.RetrieveSettings();
+            return XmlManager.RetrieveSettings();
         }
 
         /// <summary>
@@ -91,9 +89,9 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     XmlManager.SaveSettings(settings);
                 }
             }
-            catch (TeamFoundationException afex)
+            catch (TeamFoundationException teamFoundationException)
             {
-                Logger.Error((afex.Message));
+                Logger.Error(teamFoundationException.Message);
             }
         }
     }

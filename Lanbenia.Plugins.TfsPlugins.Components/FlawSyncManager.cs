@@ -35,9 +35,9 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         private static bool continueFlawImport;
 
         /// <summary>
-        /// Retruns the status as to whether the approved policy search period has ended
+        /// Holds whether the policy grace period of the report has ended
         /// </summary>
-        private static bool gradePeriodExpired;
+        private static bool gracePeriodExpired;
 
         /// <summary>
         /// Returns AppBuilds data structure.
@@ -228,10 +228,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                 Logger.Error(nullReferenceException.GetType() + Resource.ExceptionLiterals + nullReferenceException.Message);
                 Logger.Error(nullReferenceException.StackTrace);
             }
-            catch (ArgumentException argGerator)
+            catch (ArgumentException argumentException)
             {
-                Logger.Error(argGerator.GetType() + Resource.ExceptionLiterals + argGerator.Message);
-                Logger.Error(argGerator.StackTrace);
+                Logger.Error(argumentException.GetType() + Resource.ExceptionLiterals + argumentException.Message);
+                Logger.Error(argumentException.StackTrace);
             }
         }
 
@@ -705,7 +705,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             IEnumerable<Mitigation> reversedMitigations = mitigations.Reverse();
 
             // The status text is HTML-encoded because it goes straight into HTML markup.
-            formattedMitigations.AppendLine(Constants.HtmlBoldStartTag + Constants.MitigationStatusHeader + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + System.Web.HttpUtility.HtmlEncode(flawItem.MitigationStatusDescription));
+            formattedMitigations.AppendLine(Constants.HtmlBoldStartTag + Constants.MitigationStatusHeader + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + HttpUtility.HtmlEncode(flawItem.MitigationStatusDescription));
             formattedMitigations.AppendLine(Constants.HtmlHorizontalLineTag);
 
             foreach (Mitigation mitigation in reversedMitigations)
@@ -793,8 +793,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         /// <returns>A valid string URL fragment.</returns>
         private static string GenerateLanbeniaUriFragment(int accountId, int applicationId, int flawId)
         {
-            string urlFragment = string.Format(CultureInfo.InvariantCulture, ":{0}:{1}:::::{2}:", accountId, applicationId, flawId);
-            return urlFragment;
+            return string.Format(CultureInfo.InvariantCulture, ":{0}:{1}:::::{2}:", accountId, applicationId, flawId);
         }
 
         /// <summary>
@@ -1009,7 +1008,6 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
 
                         if (projectCollectionFound)
                         {
-                            result = new KeyValuePair<string, bool>(string.Empty, false);
                             result = Validator.ValidateProject(project, projectCollection, serverUri, Encryption.SecureStringToString(this.teamFoundationServerUserName), Encryption.SecureStringToString(this.teamFoundationServerPassword));
                             bool projectFound = result.Value;
 
@@ -1046,7 +1044,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                                             policyComplianceStatus = detailReport.PolicyComplianceStatus;
                                             // bool.Parse throws when the report's grace period
                                             // value is not "True" or "False".
-                                            gradePeriodExpired = bool.Parse(detailReport.GracePeriodExpired);
+                                            gracePeriodExpired = bool.Parse(detailReport.GracePeriodExpired);
                                         }
                                         else
                                         {

@@ -34,11 +34,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                     formattedString.Append(Constants.HtmlBodyStartTag);
                     string cweString;
                     string cweName;
-                    System.Reflection.PropertyInfo cwePJobId;
+                    System.Reflection.PropertyInfo categoryNameProperty;
                     string sline;
                     System.Reflection.PropertyInfo srcLine;
                     string sSrcLine;
-                    string sstring;
+                    string dateText;
                     string date;
 
                     foreach (KeyValuePair<string, string> keyValuePair in fields)
@@ -60,10 +60,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                                     cweString = string.Empty;
                                     if (instance != null && instance.GetType() != null)
                                     {
-                                        cwePJobId = instance.GetType().GetProperty(Constants.FlawCategoryName);
-                                        if (cwePJobId != null)
+                                        categoryNameProperty = instance.GetType().GetProperty(Constants.FlawCategoryName);
+                                        if (categoryNameProperty != null)
                                         {
-                                            cweString = cwePJobId.GetValue(instance).ToString();
+                                            cweString = categoryNameProperty.GetValue(instance).ToString();
                                         }
                                     }
                                     cweName = Constants.HtmlSpanStartTag + HttpUtility.HtmlEncode(propStr) + Constants.HtmlSpanEndTag + Constants.HtmlSpace + HttpUtility.HtmlEncode(cweString);
@@ -108,8 +108,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
                                 }
                                 else if (keyValuePair.Value.Equals(Constants.Date))
                                 {
-                                    sstring = propStr.Substring(0,19).TrimEnd(new char[] {});
-                                    date = DateTime.Parse(sstring, CultureInfo.InvariantCulture).ToString(Constants.MitigationStatusDateFormat, CultureInfo.InvariantCulture);                                    
+                                    dateText = propStr.Substring(0,19).TrimEnd(new char[] {});
+                                    date = DateTime.Parse(dateText, CultureInfo.InvariantCulture).ToString(Constants.MitigationStatusDateFormat, CultureInfo.InvariantCulture);                                    
                                     formattedString.AppendLine(Constants.HtmlBoldStartTag + keyValuePair.Value + Constants.HtmlColonWithSpace + Constants.HtmlBoldEndTag + HttpUtility.HtmlEncode(date));
                                     formattedString.Append(Constants.HtmlBreakTag);
                                 }

@@ -68,10 +68,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
         public static DetailedReport RetrieveDetailReport(string fileName) {
             var detailedReport = new DetailedReport();
             try {
-                var report = new XmlDocument();
                 var xmlNavigable = FileUtility.ReadXmlToFile(fileName);
-                report = (XmlDocument)xmlNavigable.CreateNavigator().UnderlyingObject;
-                XmlManager.ConfigureXmlManager(report, Constants.DomainPrefix);
+                var report = (XmlDocument)xmlNavigable.CreateNavigator().UnderlyingObject;
                 // XmlManager is shared static state. Each ConfigureXmlManager call points all its
                 // properties at the given XML, so every value read below comes from the most
                 // recent call.
@@ -195,9 +193,8 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
         public static Dictionary<int, string> RetrieveCategoryNames(string fileName) {
             var categoryNames = new Dictionary<int, string>();
             try {
-                var report = new XmlDocument();
                 var xmlNavigable = FileUtility.ReadXmlToFile(fileName);
-                report = (XmlDocument)xmlNavigable.CreateNavigator().UnderlyingObject;
+                var report = (XmlDocument)xmlNavigable.CreateNavigator().UnderlyingObject;
                 XmlManager.ConfigureXmlManager(report, Constants.DomainPrefix);
 
                 // Category ids are parsed with the invariant culture, so the digits do not depend
@@ -286,7 +283,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                 // A WebException with an inner exception reports that inner message. Without one,
                 // it is reported as unauthorized.
                 responseMessage = (webException.InnerException != null)
-                                      ? new KeyValuePair<string, bool>((webException.InnerException).Message, false)
+                                      ? new KeyValuePair<string, bool>(webException.InnerException.Message, false)
                                       : new KeyValuePair<string, bool>(Resource.PlatformUnauthorizedMessage, false);
             }
             catch (NotSupportedException) {
@@ -392,13 +389,13 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                     // Scoping to the build's outer XML keeps analysis units from other builds out
                     // of the result.
                     XmlManager.ConfigureXmlManager(buildNode.OuterXml, Constants.DomainPrefix);
-                    XmlNodeList analNavigator = XmlManager.AnalysisUnits;
-                    IDictionary<string, string> analFields = XmlManager.AnalysisUnitFields;
+                    XmlNodeList analysisUnitNodes = XmlManager.AnalysisUnits;
+                    IDictionary<string, string> analysisUnitFields = XmlManager.AnalysisUnitFields;
 
-                    if ((analNavigator != null) && (analFields != null)) {
-                        foreach (XmlElement node in analNavigator) {
+                    if ((analysisUnitNodes != null) && (analysisUnitFields != null)) {
+                        foreach (XmlElement node in analysisUnitNodes) {
                             var analysis = new AnalysisUnit();
-                            PopulateData(typeof(AnalysisUnit), node, analysis, analFields);
+                            PopulateData(typeof(AnalysisUnit), node, analysis, analysisUnitFields);
                             analysisUnitList.Add(analysis);
                         }
                     }
@@ -664,10 +661,10 @@ namespace Lanbenia.Plugins.TfsPlugins.Components {
                     // The list is scoped to this flaw's XML, so attachments of other flaws are not
                     // picked up.
                     XmlManager.ConfigureXmlManager(flawNode.OuterXml, Constants.DomainPrefix);
-                    XmlNodeList mitigationNodes = XmlManager.Attachments;
+                    XmlNodeList attachmentNodes = XmlManager.Attachments;
                     IDictionary<string, string> attachmentFields = XmlManager.AttachmentFields;
-                    if ((mitigationNodes != null) && (attachmentFields != null)) {
-                        foreach (XmlElement node in mitigationNodes) {
+                    if ((attachmentNodes != null) && (attachmentFields != null)) {
+                        foreach (XmlElement node in attachmentNodes) {
                             var attachment = new Attachment();
                             PopulateData(typeof(Attachment), node, attachment, attachmentFields);
                             attachments.Add(attachment);

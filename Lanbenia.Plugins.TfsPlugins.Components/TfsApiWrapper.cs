@@ -348,8 +348,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
             // The query service takes its store from a static property. That property must be
             // refreshed before every query, since store may have been replaced.
             TfsWorkItemQueryService.Store = store;
-            bool status = TfsWorkItemQueryService.CheckWorkItemCreatedByLink(link, project);
-            return status;
+            return TfsWorkItemQueryService.CheckWorkItemCreatedByLink(link, project);
         }
 
         /// <summary>
@@ -406,8 +405,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         public static Collection<int> RetrieveWorkItemIdsByProject(string project)
         {
             TfsWorkItemQueryService.Store = store;
-            Collection<int> ids = TfsWorkItemQueryService.RetrieveWorkItemIdsByProject(project);
-            return ids;
+            return TfsWorkItemQueryService.RetrieveWorkItemIdsByProject(project);
         }
 
         /// <summary>
@@ -630,7 +628,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Components
         /// <param name="password">password</param>
         /// <param name="serverUri">server uri</param>
         /// <returns>error message</returns>
-        public static System.Collections.Generic.KeyValuePair<string, bool> ValidateTeamFoundationServerConnection(string userName, string password, Uri serverUri)
+        public static KeyValuePair<string, bool> ValidateTeamFoundationServerConnection(string userName, string password, Uri serverUri)
         {
             KeyValuePair<string, bool> result = new KeyValuePair<string, bool>();
 
