@@ -587,9 +587,9 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                     }
                 }
             }
-            catch (XmlException exnow)
+            catch (XmlException xmlException)
             {
-                Logger.Error(exnow.Message);
+                Logger.Error(xmlException.Message);
             }
             catch (XPathException ex)
             {
@@ -690,9 +690,9 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
                     }
                 }
             }
-            catch (XmlException exnow)
+            catch (XmlException xmlException)
             {
-                Logger.Error(exnow.Message);
+                Logger.Error(xmlException.Message);
             }
             catch (XPathException ex)
             {
@@ -714,8 +714,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
             // The report document is read through its navigator and cast back to XmlDocument. This
             // only holds because ConfigureXmlManager stores XmlDocument instances.
             XmlDocument xmlDocument = (XmlDocument)XmlSource.CreateNavigator().UnderlyingObject;
-            XmlNode node = xmlDocument.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, xpathExpression, NamespacePrefix), nsmgr);
-            return node;
+            return xmlDocument.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, xpathExpression, NamespacePrefix), nsmgr);
         }
 
         /// <summary>
@@ -728,8 +727,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         private static XmlNodeList RetrieveNodes(string xpathExpression)
         {
             XmlDocument xmlDocument = (XmlDocument)XmlSource.CreateNavigator().UnderlyingObject;
-            XmlNodeList nodeList = xmlDocument.SelectNodes(string.Format(CultureInfo.InvariantCulture, xpathExpression, NamespacePrefix), nsmgr);
-            return nodeList;
+            return xmlDocument.SelectNodes(string.Format(CultureInfo.InvariantCulture, xpathExpression, NamespacePrefix), nsmgr);
         }
 
         /// <summary>
@@ -743,12 +741,11 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             // The embedded DataMapping resource is parsed again on every call. No parsed copy is
             // kept between calls.
-            IXPathNavigable doc = RetrieveXmlDocument(Lanbenia.Plugins.TfsPlugins.Xml.Properties.Resources.DataMapping);
+            IXPathNavigable doc = RetrieveXmlDocument(Properties.Resources.DataMapping);
             XmlDocument xmlDocument = (XmlDocument)doc.CreateNavigator().UnderlyingObject;
             // The mapping paths contain no {0} and no prefixes, so Format leaves them unchanged.
             // nsmgr is passed in but not used by these paths.
-            XmlNode node = xmlDocument.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, xpathExpression, NamespacePrefix), nsmgr);
-            return node;
+            return xmlDocument.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, xpathExpression, NamespacePrefix), nsmgr);
         }
 
         /// <summary>
