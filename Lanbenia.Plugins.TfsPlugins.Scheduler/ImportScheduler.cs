@@ -17,7 +17,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
         private static readonly Logger Logger = new Logger(typeof(ImportScheduler));
         public void ExecuteScheduler(int schedulerOption, IDictionary<string, object> settings)
         {
-            string scheduler = string.Empty;
+            string cronExpression = string.Empty;
             string message = string.Empty;
 
             try
@@ -31,22 +31,22 @@ namespace Lanbenia.Plugins.TfsPlugins.Scheduler
                     case 1: message = Resource.HourlyScheduleFlawImportMessage;
                         // Quartz cron fields are seconds, minutes, hours, day of month, month, day
                         // of week and year; this fires at minute 0 of every hour.
-                        scheduler = Constants.ExpressionHourly;
-                        AddJobDetailsAndSchedule(scheduler, settings);
+                        cronExpression = Constants.ExpressionHourly;
+                        AddJobDetailsAndSchedule(cronExpression, settings);
                         break;
                     case 2: message = Resource.DailyScheduleFlawImportMessage;
                         // This fires once a day at 12:00.
-                        scheduler = Constants.ExpressionDaily;
-                        AddJobDetailsAndSchedule(scheduler, settings);
+                        cronExpression = Constants.ExpressionDaily;
+                        AddJobDetailsAndSchedule(cronExpression, settings);
                         break;
                     case 3: message = Resource.WeeklyScheduleFlawImportMessage;
                         // This fires once a week, on Sunday at 12:00.
-                        scheduler = "0 0 12 ? * SUN *";
-                        AddJobDetailsAndSchedule(scheduler, settings);
+                        cronExpression = "0 0 12 ? * SUN *";
+                        AddJobDetailsAndSchedule(cronExpression, settings);
                         break;
                     default: message = Resource.HourlyScheduleFlawImportMessage;
-                        scheduler = Constants.ExpressionHourly;
-                        AddJobDetailsAndSchedule(scheduler, settings);
+                        cronExpression = Constants.ExpressionHourly;
+                        AddJobDetailsAndSchedule(cronExpression, settings);
                         break;
                 }
             }
