@@ -387,8 +387,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
         private static string ReadLine(string defaultValue, bool isMaskedtext, bool isSettingsAvailable)
         {
             string response = string.Empty;
-            char[] charNumbers;
-            char characterNumber;
+            char[] defaultCharacters;
             if (isMaskedtext)
             {
                 // With a default value, one mask character is echoed per stored character, and
@@ -396,12 +395,11 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                 // its end.
                 if (!string.IsNullOrEmpty(defaultValue))
                 {
-                    charNumbers = defaultValue.ToCharArray();
+                    defaultCharacters = defaultValue.ToCharArray();
                     Console.ForegroundColor = ConsoleColor.White;
-                    foreach (char characterAsNumber in charNumbers)
+                    foreach (char character in defaultCharacters)
                     {
-                        characterNumber = characterAsNumber;
-                        response = response + characterNumber;
+                        response = response + character;
                         Console.Write(Resource.FlawSynchronizerReadPassword);
                     }
 
@@ -534,15 +532,11 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                             Console.WriteLine(string.Empty);
                             Console.Write(Resource.SpecifyScheduleOptionMesssage);
 
-                            string stringOptionResponse = string.Empty;
-
                             Console.ForegroundColor = ConsoleColor.White;
-                            stringOptionResponse = ReadLine(tfs.ImportSettings[Constants.DefaultScheduleImportOption].ToString(), false, isSettingsAvailable);
+                            string stringOptionResponse = ReadLine(tfs.ImportSettings[Constants.DefaultScheduleImportOption].ToString(), false, isSettingsAvailable);
                             Console.ResetColor();
 
-                            bool results = false;
-
-                            results = int.TryParse(stringOptionResponse, out option);
+                            bool results = int.TryParse(stringOptionResponse, out option);
                             // Only options 1 to 3 are accepted. Anything else asks the scheduling
                             // question again from the start.
                             if (results && 0 < option && option < 4)
@@ -600,9 +594,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                         Console.WriteLine(string.Empty);
                         Console.Write(Resource.SpecifySaveOptionMessage);
 
-                        string stringOptionResponse = string.Empty;
-
-                        stringOptionResponse = ReadLine(tfs.ImportSettings[Constants.DefaultSaveOption].ToString(), false, isSettingsAvailable);
+                        string stringOptionResponse = ReadLine(tfs.ImportSettings[Constants.DefaultSaveOption].ToString(), false, isSettingsAvailable);
                         bool results = false;
 
                         // An empty answer selects option 1, which saves and continues.
@@ -748,8 +740,8 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
             Console.Write(Resource.ShowAvailableProject);
             FormatUserSavedImportSettings(Constants.AppSettingsTeamFoundationProjectKey, tfs.ImportSettings[Constants.AppSettingsTeamFoundationProjectKey].ToString());
 
-            bool isApiCredentialTypeBase64 = tfs.ImportSettings[Constants.AppSettingsApiCredentialType].ToString().Equals(Constants.CredentialTypeIsIdKey);
-            if (isApiCredentialTypeBase64)
+            bool isApiCredentialTypeIdKey = tfs.ImportSettings[Constants.AppSettingsApiCredentialType].ToString().Equals(Constants.CredentialTypeIsIdKey);
+            if (isApiCredentialTypeIdKey)
             {
                 Console.Write(Resource.ShowAvailablePlatformId);
                 FormatUserSavedImportSettings(Constants.AppSettingsPlatformUserNameKey, tfs.ImportSettings[Constants.AppSettingsPlatformUserNameKey].ToString());
@@ -1073,10 +1065,9 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                             string userName = ReadLine(tfs.ImportSettings[Constants.AppSettingsTeamFoundationUserNameKey].ToString(), false, isSettingsAvailable);
                             teamFoundationServerUserNameResponse = new SecureString();
                             char[] tfsuserNameResponse = userName.ToCharArray();
-                            foreach (char characterNumber in tfsuserNameResponse)
+                            foreach (char character in tfsuserNameResponse)
                             {
-                                var convertCharacterNumber = characterNumber;
-                                teamFoundationServerUserNameResponse.AppendChar(convertCharacterNumber);
+                                teamFoundationServerUserNameResponse.AppendChar(character);
                             }
                         }
 
@@ -1092,10 +1083,9 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
 
                         teamFoundationServerPasswordResponse = new SecureString();
                         char[] tfsPasswordResponse = ReadLine(password, true, isSettingsAvailable).ToCharArray();
-                        foreach (char characterNumber in tfsPasswordResponse)
+                        foreach (char character in tfsPasswordResponse)
                         {
-                            var convertCharacterNumber = characterNumber;
-                            teamFoundationServerPasswordResponse.AppendChar(convertCharacterNumber);
+                            teamFoundationServerPasswordResponse.AppendChar(character);
                         }
 
                         // With isNewSettings false, the stored credentials are validated rather
@@ -1314,10 +1304,9 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
 
                             char[] userName = ReadLine(tfs.ImportSettings[Constants.AppSettingsPlatformUserNameKey].ToString(), false, isSettingsAvailable).ToCharArray();
                             platformUserNameResponse = new SecureString();
-                            foreach (char characterNumber in userName)
+                            foreach (char character in userName)
                             {
-                                var convertCharacterNumber = characterNumber;
-                                platformUserNameResponse.AppendChar(convertCharacterNumber);
+                                platformUserNameResponse.AppendChar(character);
                             }
                         }
 
@@ -1340,10 +1329,9 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                         char[] passwordResponse = ReadLine(password, true, isSettingsAvailable).ToCharArray();
 
                         platformPasswordResponse = new SecureString();
-                        foreach (char characterNumber in passwordResponse)
+                        foreach (char character in passwordResponse)
                         {
-                            var convertCharacterNumber = characterNumber;
-                            platformPasswordResponse.AppendChar(convertCharacterNumber);
+                            platformPasswordResponse.AppendChar(character);
                         }
 
                         Dictionary<string, string> importSettings = null;
@@ -1508,9 +1496,7 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
                             Console.WriteLine(string.Empty);
                             Console.Write(Resource.SpecifyFlawImportOptionMessage);
 
-                            string option = string.Empty;
-
-                            option = ReadLine(tfs.ImportSettings[Constants.DefaultImportSettingsOption].ToString(), false, isSettingsAvailable);
+                            string option = ReadLine(tfs.ImportSettings[Constants.DefaultImportSettingsOption].ToString(), false, isSettingsAvailable);
                             bool status = int.TryParse(option, out flawOption);
                             if (status)
                             {
@@ -1597,11 +1583,11 @@ namespace Lanbenia.Plugins.TfsPlugins.UI
             // The stopwatch was started in InitiateFlawImport just before the import call, so the
             // time shown covers the import only, not the prompts.
             this.watch.Stop();
-            TimeSpan milliseconds = this.watch.Elapsed;
+            TimeSpan elapsed = this.watch.Elapsed;
             // Dividing Milliseconds by 10 gives hundredths of a second. For example, an elapsed
             // time of 1,234 ms gives Seconds 1 and 23 hundredths. Hours is the hours component
             // only, so whole days are not shown.
-            string flawImportTime = string.Format(CultureInfo.InvariantCulture, Resource.TimeTakeForFlawImportFormat, milliseconds.Hours, milliseconds.Minutes, milliseconds.Seconds, milliseconds.Milliseconds / 10);
+            string flawImportTime = string.Format(CultureInfo.InvariantCulture, Resource.TimeTakeForFlawImportFormat, elapsed.Hours, elapsed.Minutes, elapsed.Seconds, elapsed.Milliseconds / 10);
 
             Console.Write(FlawSynchronizer.PrintSpecialCharacters(76, false));
             Console.WriteLine(string.Empty);
