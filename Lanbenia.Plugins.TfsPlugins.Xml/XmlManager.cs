@@ -63,9 +63,7 @@ namespace Lanbenia.Plugins.TfsPlugins.Xml
         {
             get
             {
-                // The cast is to XmlElement because an XPath element step only returns elements. A
-                // null result passes through the cast unchanged.
-                XmlElement node = (XmlElement)RetrieveSingleNode(Constants.XPathAppListElementWithAccountId);
+                XmlNode node = RetrieveSingleNode(Constants.XPathAppListElementWithAccountId);
 
                 return node == null ? null : node.Attributes.GetNamedItem(Constants.XPathAccountIdAttributeName).Value;
             }
